@@ -1,0 +1,39 @@
+using System;
+using System.Data;
+
+namespace Syvidex.Data
+{
+	public enum DataType
+	{
+		None,
+		
+		String,
+		
+		Int32,
+		
+		Double,
+		
+		Boolean,
+		
+		DateTime
+	}
+	
+	public interface IField : IFieldDefinition
+	{
+		string Value { get; set; }
+	}
+	
+	public interface IFieldDefinition
+	{
+		string Name { get; }
+		string Description { get; }
+		DataType DataType { get; }
+	}
+	
+	public interface IQueryReader : IVariables, IDisposable
+	{
+		bool Read();
+		bool IsNull(string name);
+		void Fill(DataTable table);
+	}
+}

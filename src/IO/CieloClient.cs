@@ -1,0 +1,4 @@
+namespace Syvidex.IO
+{
+	public delegate void CarrierDetectSignalEventHandler(object sender);
+}

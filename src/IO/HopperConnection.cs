@@ -1,0 +1,4 @@
+namespace Syvidex.IO
+{
+	public delegate void EncryptionFilterHandler(object sender, EncryptionFilterEventArgs e);
+}

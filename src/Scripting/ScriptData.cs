@@ -1,0 +1,4 @@
+namespace Syvidex.Scripting
+{
+	public delegate void ScriptDataEventHandler(object sender, ScriptDataEventArgs e);
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Text;
+
+namespace Syvidex.IO
+{
+    public abstract class ConnectionBase : IConnection
+    {
+        private Encoding __encoding = Encoding.Default;
+        private string __newline = "\r\n";
+
+        #region Block read methods
+
+        public byte[] ReadBuffer(int size)
+        {
+            byte[] buf = new byte[size];
+            Read(buf, 0, size);
+            return buf;
+        }
+
+        public byte ReadByte()
+        {
+            byte[] buf = this.ReadBuffer(1);
+            return buf[0];
+        }
+
+        public bool ReadBoolean()
+        {
+            byte[] buf = this.ReadBuffer(1);
+            return (buf[0] > 0);
+        }
+
+        public char ReadChar()
+        {
+            string s = ReadString(1);
+            return s[0];
+        }
+
+        public short ReadInt16()
+        {
+            byte[] buf = ReadBuffer(2);
+            return BitConverter.ToInt16(buf, 0);
+        }
+
+        public ushort ReadUInt16()
+        {
+            byte[] buf = ReadBuffer(2);
+            return BitConverter.ToUInt16(buf, 0);
+        }
+
+        public int ReadInt32()
+        {
+            byte[] buf = ReadBuffer(4);
+            return BitConverter.ToInt32(buf, 0);
+        }
+
+        public uint ReadUInt32()
+        {
+            byte[] buf = ReadBuffer(4);
+            return BitConverter.ToUInt32(buf, 0);
+        }
+
+        public string ReadString(int length)
+        {
+            int realLength;
+
+            if (this.Encoding.IsSingleByte)
+                realLength = length;
+            else if (this.Encoding == Encoding.Unicode)
+                realLength = length * 2;
+            else
+                throw new InvalidOperationException("The specified encoding can't be used for string read operations.");
+
+            byte[] buf = ReadBuffer(realLength);
+            return this.Encoding.GetString(buf);
+        }
+
+        public virtual string ReadLine()
+        {
+            StringBuilder sb = new StringBuilder(1024);
+            char c;
+
+            while (true)
+            {
+                c = this.ReadString(1)[0];
+
+                switch (c)
+                {
+                    case '\r':
+                        break;
+                    case '\n':
+                        return sb.ToString();
+                    default:
+                        sb.Append(c);
+                        break;
+                }
+            }
+        }
+        #endregion
+
+        #region Block write methods
+
+        public void Write(byte[] buffer)
+        {
+            this.Write(buffer, 0, buffer.Length);
+        }
+
+        public void Write(char value)
+        {
+            this.Write(value.ToString());
+        }
+
+        public void Write(byte value)
+        {
+            byte[] buffer = new byte[1];
+            buffer[0] = value;
+
+            this.Write(buffer);
+        }
+
+        public void Write(bool value)
+        {
+            this.Write(BitConverter.GetBytes(value));
+        }
+
+        public void Write(short value)
+        {
+            this.Write(BitConverter.GetBytes(value));
+        }
+
+        public void Write(ushort value)
+        {
+            this.Write(BitConverter.GetBytes(value));
+        }
+
+        public void Write(int value)
+        {
+            this.Write(BitConverter.GetBytes(value));
+        }
+
+        public void Write(uint value)
+        {
+            this.Write(BitConverter.GetBytes(value));
+        }
+
+        public void Write(string value)
+        {
+            this.Write(this.Encoding.GetBytes(value));
+        }
+
+        public void WriteLine(string value)
+        {
+            this.Write(value + this.__newline);
+        }
+        #endregion
+
+        #region IConnection Members
+
+        public abstract int Read(byte[] buffer, int offset, int size);
+
+        public abstract void Write(byte[] buffer, int offset, int size);
+
+        public virtual Encoding Encoding
+        {
+            get
+            {
+                return this.__encoding;
+            }
+            set
+            {
+                if (value.IsSingleByte || value == Encoding.Unicode)
+                    this.__encoding = value;
+                else
+                    throw new InvalidOperationException("The encoding " + value.ToString() + " is not supported in this context.");
+            }
+        }
+
+        public string NewLine
+        {
+            get
+            {
+                return this.__newline;
+            }
+            set
+            {
+                this.__newline = value;
+            }
+        }
+		#endregion
+	}
+}

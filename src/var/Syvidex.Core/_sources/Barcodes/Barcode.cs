@@ -1,0 +1,153 @@
+using System;
+
+namespace Syvidex.Barcodes
+{
+    /// <summary>
+    /// Summary description for Barcode.
+    /// </summary>
+    public static class Barcode
+    {
+        /// <summary>
+        /// Returns the Mod10 checksum character for the code.
+        /// </summary>
+        /// <param name="code">String to calculate checksum from</param>
+        /// <returns>Checksum character</returns>
+        public static char CalculateCheckSum(string code)
+        {
+            string code_arr;
+            int eo, o, e, resultat;
+            if (code.Length > 0)
+            {
+                code_arr = "0123456789";
+                eo = code.Length & 1;
+                int[] ret = { 0, 0 };
+
+                for (int i = code.Length - 1; i > -1; i--)
+                {
+                    if (code_arr.IndexOf(code[i]) < 0)
+                        throw new Exception("Invalid characters in code.");
+                    ret[((i & 1) == eo ? 0 : 1)] += byte.Parse(code[i].ToString());
+                }
+                o = ret[1] * 3 + ret[0];
+                e = 10 - (o % 10);
+                return (e > 9 ? 0 : e).ToString()[0];
+            }
+            else
+                throw new Exception("The code is empty.");
+        }
+
+        /// <summary>
+        /// Returns the original barcode with its Mod10 checksum digit appended.
+        /// </summary>
+        /// <param name="code">Original barcode</param>
+        /// <returns>New barcode with checksum digit appended</returns>
+        public static string GetCheckSum(string code)
+        {
+            return code + CalculateCheckSum(code);
+        }
+
+        public static BarcodeType Identify(string code)
+        {
+            BarcodeType type = BarcodeType.None;
+            if (code.Length >= 2 && (code.StartsWith("]") || code.StartsWith("¨")))
+                switch (code[1])
+                {
+                    case 'A': type = BarcodeType.Code39; break;
+                    case 'C':
+                        switch (code[2])
+                        {
+                            case '0': type = BarcodeType.Code128; break;
+                            case '1': type = BarcodeType.Ean128; break;
+                        }
+                        break;
+                    case 'E': type = BarcodeType.EanUpc; break;
+                }
+            return type;
+        }
+
+        public static string RemoveIdentifier(string code)
+        {
+            if (code.StartsWith("]") && code.Length>=3)
+                code = code.Remove(0, 3);
+            return code;
+        }
+
+        public static BarcodeType ExtractIdentifier(ref string code)
+        {
+            BarcodeType type = Identify(code);
+            if (type != BarcodeType.None)
+                code = RemoveIdentifier(code);
+            return type;
+        }
+
+        public static string CreateConsumerBarcode(ConsumerBarcodeType type, string data, double value, bool addchecksum)
+        {
+            if (type!=ConsumerBarcodeType.PriceCode && type!=ConsumerBarcodeType.WeightCode)
+                throw new ArgumentException("Barcode type not supported.");
+            if (data.Length> 6)
+                throw new ArgumentException("Barcode data is to long.");
+            if (value < 0.0)
+                throw new ArgumentException("Negative values is not allowed.");
+
+            data = data.PadLeft(6, '0');
+
+            int f;
+            int dec = 0;
+            int ix = 20;
+            switch (type)
+            {
+                case ConsumerBarcodeType.PriceCode:
+                    if (value > 9999.0)
+                        throw new ArgumentException("Value is to high");
+
+                    f = 0;
+
+                    if (value >= 1000.0)
+                        dec = 0;
+                    else if (value >= 100.0)
+                        dec = 1;
+                    else
+                        dec = 2;
+
+                    ix = ix + f + (2 - dec);
+
+                    break;
+                case ConsumerBarcodeType.WeightCode:
+                    if (value > 999.9)
+                        throw new ArgumentException("Value is to high");
+
+                    f = 3;
+
+                    if (value >= 100.0)
+                        dec = 1;
+                    else if (value >= 10.0)
+                        dec = 2;
+                    else
+                        dec = 3;
+
+                    ix = ix + f + (3 - dec);
+
+                    break;
+            }
+            string ret = ix.ToString() + data + FormatDouble(value, 4, dec);
+
+            if (addchecksum)
+                return GetCheckSum(ret);
+            else
+                return ret;
+        }
+
+        private static string FormatDouble(double value, int length, int decimals)
+        {
+            int mult = 1;
+            switch (decimals)
+            {
+                case 1: mult = 10; break;
+                case 2: mult = 100; break;
+                case 3: mult = 1000; break;
+            }
+            int i = Convert.ToInt32(value * mult);
+            return i.ToString().PadLeft(length, '0');
+        }
+    }
+}
