@@ -348,9 +348,9 @@ namespace Syvidex.Data
 					if(pka.Length>0)
 					{
 						if(pia[i].PropertyType==typeof(string) || pia[i].PropertyType==typeof(System.Char))
-							wherestatement="["+pka[0].FieldName+"]="+Function.SingleQuote(value.ToString());
+							wherestatement="["+tableattribute.TableName+"].["+pka[0].FieldName+"]="+Function.SingleQuote(value.ToString());
 						else
-							wherestatement="["+pka[0].FieldName+"]="+value;
+							wherestatement="["+tableattribute.TableName+"].["+pka[0].FieldName+"]="+value;
 						
 						break;
 					}

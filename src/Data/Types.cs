@@ -18,11 +18,6 @@ namespace Syvidex.Data
 		DateTime
 	}
 	
-	public interface IField : IFieldDefinition
-	{
-		string Value { get; set; }
-	}
-	
 	public interface IFieldDefinition
 	{
 		string Name { get; }

@@ -70,4 +70,12 @@ namespace Syvidex.Net
 	public delegate void FtpCommandEventHandler(object sender, FtpCommandEventArgs e);
 	
 	public delegate void FtpTransferEventHandler(object sender, FtpTransferEventArgs e);
+
+	public class FtpCommandEventArgs : EventArgs
+	{
+	}
+
+	public class FtpTransferEventArgs : EventArgs
+	{
+	}
 }

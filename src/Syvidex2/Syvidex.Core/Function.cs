@@ -90,16 +90,16 @@ namespace Syvidex
 		}
 		public static string EncodeCompressedDateTimeString(DateTime value)
 		{
-			return EncodeCompressedDateTimeString(value, CompressedDateTimeStringFormat.DateAndTime);
+			return EncodeCompressedDateTimeString(value, CompressedDateTimeStringFormat.Normal);
 		}
 		public static string EncodeCompressedDateTimeString(DateTime value, CompressedDateTimeStringFormat format)
 		{
 			string mask = String.Empty;
-			if ((byte)(format & CompressedDateTimeStringFormat.Date) > 0)
+			if ((byte)(format & CompressedDateTimeStringFormat.DatePart) > 0)
 				mask += "yyyyMMdd";
-			if ((byte)(format & CompressedDateTimeStringFormat.Time) > 0)
+			if ((byte)(format & CompressedDateTimeStringFormat.TimePart) > 0)
 				mask += "HHmmss";
-			if ((byte)(format & CompressedDateTimeStringFormat.MilliSeconds) > 0)
+			if ((byte)(format & CompressedDateTimeStringFormat.TimeFractionPart) > 0)
 				mask += "fff";
 			return value.ToString(mask);
 		}

@@ -1,7 +1,5 @@
 using System;
 
-using Syvidex.Globalization;
-
 namespace Syvidex.Data
 {
     public class QueryBuilder

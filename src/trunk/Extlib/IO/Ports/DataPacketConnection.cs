@@ -14,24 +14,7 @@ namespace Syvidex.IO
 
         public DataPacket ReadPacket()
         {
-            byte[] buf = this.ReadBuffer(2);
-
-            DataPacketFlags flags = (DataPacketFlags)buf[1];
-            DataPacket packet = new DataPacket();
-            packet.Type = (DataPacketType)buf[0];
-            uint datalength;
-
-            if (((flags & DataPacketFlags.ShortData) > 0))
-            {
-                datalength = this.ReadUInt16();
-            }
-
-            if (((flags & DataPacketFlags.LongData) > 0))
-            {
-                datalength = this.ReadUInt16();
-            }
-
-            return packet;
+            return DataPacket.ReadFromStream(this.Stream);
         }
 
         public void WritePacket(DataPacket data)

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace Syvidex.Data
+{
+	public class FieldCollection : List<Field>
+	{
+	}
+}
