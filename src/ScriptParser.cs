@@ -166,6 +166,7 @@ namespace Syvidex.Scripting
 				else
 					sb.Append(chr);
 			}
+			Trim();
 			return sb.ToString();
 		}
 

@@ -202,6 +202,7 @@ namespace Syvidex.Scripting
 				{
 					using (System.IO.StreamReader stream = proc.StandardOutput)
 						output = stream.ReadToEnd();
+					proc.WaitForExit();
 					return proc.ExitCode;
 				}
 			}
