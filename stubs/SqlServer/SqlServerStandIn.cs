@@ -82,7 +82,6 @@ namespace Syvidex.Stubs
 			lock (clients)
 				foreach (TcpClient client in clients)
 					client.Close();
-			Thread.Sleep(100);
 			try { Directory.Delete(folder, true); } catch (IOException) { }
 		}
 
