@@ -54,17 +54,17 @@ namespace Syvidex.EPC
 			}
 		}
 		
-		public uint CompanyPrefix
+		public ulong CompanyPrefix
 		{
 			get
 			{
 				PartitionType partition = partitiontable[Partition];
-				return code.GetUInt32(partition.CompanyPrefixStart, partition.CompanyPrefixLength);
+				return code.GetUInt64(partition.CompanyPrefixStart, partition.CompanyPrefixLength);
 			}
 			set
 			{
 				PartitionType partition = partitiontable[Partition];
-				code.SetUInt32(value, partition.CompanyPrefixStart, partition.CompanyPrefixLength);
+				code.SetUInt64(value, partition.CompanyPrefixStart, partition.CompanyPrefixLength);
 			}
 		}
 

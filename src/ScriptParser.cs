@@ -117,7 +117,7 @@ namespace Syvidex.Scripting
 
 		public bool StartsWith(string s)
 		{
-			return this.PeekString(s.Length) == s;
+			return this.Length >= s.Length && this.PeekString(s.Length) == s;
 		}
 
 		public char Get()
@@ -173,7 +173,7 @@ namespace Syvidex.Scripting
 		public double GetNumber()
 		{
 			StringBuilder sb = new StringBuilder();
-			while (!IsEmpty && CHAR_IDENT.IndexOf(Peek()) > -1) sb.Append(Get());
+			while (!IsEmpty && CHAR_NUMBERS.IndexOf(Peek()) > -1) sb.Append(Get());
 			Trim();
 			return Function.ParseDouble(sb.ToString());
 		}

@@ -69,7 +69,7 @@ namespace Syvidex {
                 if (qualifier != '\0' && data[pos] == qualifier) {
                     var x = data.Substring(pos);
                     s = Function.UnQuote(ref x, qualifier);
-                    pos += s.Length + 2;
+                    pos = len - x.Length;
                     Extract(token, '\0');
                 }
                 else {

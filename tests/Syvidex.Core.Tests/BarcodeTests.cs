@@ -86,6 +86,7 @@ namespace Syvidex.Core.Tests
 			Assert.Equal("ABC123", data.GetData(BarcodeDataType.Batch));
 			Assert.Equal(12, data.GetData(BarcodeDataType.Pieces));
 			Assert.Equal("106141411234567897", engine.Parse("]C100106141411234567897").GetData(BarcodeDataType.Sscc));
+			Assert.Equal("05712345678900", engine.Parse("\u00A8C10105712345678900").GetData(BarcodeDataType.Gtin));
 
 			Assert.Equal("5901234123457", engine.Parse("5901234123457").GetData(BarcodeDataType.Gtin));
 			data = engine.Parse(Barcode.CreateConsumerBarcode(ConsumerBarcodeType.PriceCode, "1234", 12.5, true));
@@ -147,6 +148,7 @@ namespace Syvidex.Core.Tests
 			Assert.Equal(IdentityType.SSCC96, ssccread.Type);
 			Assert.Equal(614141u, ssccread.CompanyPrefix);
 			Assert.Equal(1234567890ul, ssccread.SerialReference);
+			Assert.Equal(9876543210ul, new SSCC96(new EPCCode("310A4CB016EA12D687000000")).CompanyPrefix);
 
 			GRAI96 grai = new GRAI96 { Partition = 6 };
 			grai.CompanyPrefix = 951000;

@@ -157,7 +157,7 @@ namespace Syvidex.Core.Tests
 			List<string> bodies = new List<string>();
 			Task serve = Task.Run(() =>
 			{
-				foreach (HttpStatusCode status in new[] { HttpStatusCode.OK, HttpStatusCode.NotFound })
+				foreach (HttpStatusCode status in new[] { HttpStatusCode.OK, HttpStatusCode.OK, HttpStatusCode.NotFound })
 				{
 					HttpListenerContext context = listener.GetContext();
 					bodies.Add(context.Request.HttpMethod + " " + context.Request.ContentType + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
@@ -167,10 +167,11 @@ namespace Syvidex.Core.Tests
 			});
 			WebPoster poster = new WebPoster(prefix);
 			Assert.Equal(HttpStatusCode.OK, poster.Post("hello"));
+			Assert.Equal(HttpStatusCode.OK, poster.Post("again"));
 			Assert.Equal(HttpStatusCode.NotFound, poster.Post(new byte[] { 65 }, "text/plain"));
 			serve.Wait();
 			listener.Stop();
-			Assert.Equal(new[] { "POST text/html hello", "POST text/plain A" }, bodies);
+			Assert.Equal(new[] { "POST text/html hello", "POST text/html again", "POST text/plain A" }, bodies);
 		}
 	}
 }

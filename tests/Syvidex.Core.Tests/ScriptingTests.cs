@@ -28,6 +28,9 @@ namespace Syvidex.Core.Tests
 		private static string Source = string.Join("\n",
 			":GREET name",
 			"RETURN \"Hello $name\"",
+			":G",
+			"TRACE -1",
+			"RETURN 1",
 			"// main",
 			"$x = 1",
 			"$x = 2",
@@ -36,7 +39,9 @@ namespace Syvidex.Core.Tests
 			"OUTPUT $g",
 			"$in = INPUT",
 			"$d = DOUBLE $x",
-			"$r = RANDOM 5 6");
+			"$r = RANDOM 5 6",
+			"$n = -5",
+			"G");
 
 		private static List<string> Run(CompiledScript compiled, ScriptContext context)
 		{
@@ -59,16 +64,17 @@ namespace Syvidex.Core.Tests
 		{
 			CompiledScript compiled = ActionScript.Compile(Source);
 			ScriptContext context = new ScriptContext();
-			Assert.Equal(new[] { "trace x=2", "output Hello Bob" }, Run(compiled, context));
+			Assert.Equal(new[] { "trace x=2", "output Hello Bob", "trace -1" }, Run(compiled, context));
 			Assert.Equal(2.0, context.Variables.GetValue("x"));
 			Assert.Equal("typed", context.Variables.GetString("in"));
 			Assert.Equal(4, context.Variables.GetInteger("d"));
 			Assert.Equal(5, context.Variables.GetInteger("r"));
+			Assert.Equal(-5.0, context.Variables.GetValue("n"));
 
 			StringWriter xml = new StringWriter();
 			new XmlSerializer(typeof(CompiledScript)).Serialize(xml, compiled);
 			CompiledScript copy = (CompiledScript)new XmlSerializer(typeof(CompiledScript)).Deserialize(new StringReader(xml.ToString()));
-			Assert.Equal(new[] { "trace x=2", "output Hello Bob" }, Run(copy, new ScriptContext()));
+			Assert.Equal(new[] { "trace x=2", "output Hello Bob", "trace -1" }, Run(copy, new ScriptContext()));
 		}
 
 		[Fact]
@@ -132,6 +138,7 @@ namespace Syvidex.Core.Tests
 			IVariables values = new AssemblyInformation(typeof(ScriptingTests).Assembly).GetValues();
 			Assert.Equal("Syvidex.Core.Tests", values.GetString("Title"));
 			Assert.Equal("1.0.0.0", values.GetString("FileVersion"));
+			Assert.Equal("1.0.0.0", values.GetString("Version"));
 		}
 	}
 }

@@ -106,6 +106,9 @@ namespace Syvidex.Core.Tests
 			Assert.Equal("d", tokens.GetNext());
 			Assert.True(tokens.EndReached);
 			Assert.Equal("", tokens.GetNext());
+			tokens = new StringTokenizer("\"say \"\"hi\"\",\",next", ",", '"');
+			Assert.Equal("say \"hi\",", tokens.GetNext());
+			Assert.Equal("next", tokens.GetNext());
 
 			Assert.Equal("'it''s'", Function.SingleQuote("it's"));
 			string quoted = "\"say \"\"hi\"\"\" rest";

@@ -167,11 +167,7 @@ namespace Syvidex
 		{
 			get
 			{
-				Object[] o = asm.GetCustomAttributes(typeof(AssemblyVersionAttribute), false);
-				if (o.Length > 0)
-					return ((AssemblyVersionAttribute)o[0]).Version;
-				else
-					return String.Empty;
+				return asm.GetName().Version.ToString();
 
 			}
 		}

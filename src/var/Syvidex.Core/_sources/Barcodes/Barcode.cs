@@ -67,7 +67,7 @@ namespace Syvidex.Barcodes
 
         public static string RemoveIdentifier(string code)
         {
-            if (code.StartsWith("]") && code.Length>=3)
+            if ((code.StartsWith("]") || code.StartsWith("¨")) && code.Length>=3)
                 code = code.Remove(0, 3);
             return code;
         }

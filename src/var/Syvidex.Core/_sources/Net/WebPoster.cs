@@ -55,7 +55,8 @@ namespace Syvidex.Net
                 response = (System.Net.HttpWebResponse)e.Response;
             }
 
-            return response.StatusCode;
+            using (response)
+                return response.StatusCode;
         }
 
         /// <summary>
