@@ -178,7 +178,7 @@ namespace Syvidex.Data
 					
 					if(fi.IsForeignKey)
 					{
-                        fieldvalue = ((BusinessObject)fi.GetValue(o)).Value;
+                        fieldvalue = ((BusinessObject)fi.GetValue(o))?.Value;
 					}
 					else
 					{
@@ -210,17 +210,15 @@ namespace Syvidex.Data
 				
 				foreach(FieldAttributeInfo fi in pkfields)
 				{
-					string value=fi.GetValue(o).ToString();
-				
-					if(fi.PropertyType==typeof(string))
-						value=Function.SingleQuote(value);
+					QueryFieldCollection key=new QueryFieldCollection();
+					key.Add(fi.FieldName, fi.GetValue(o));
 					
 					if(first)
 						first=false;
 					else
 						where+=" and ";
 					
-					where+="["+fi.FieldName+"]="+value;
+					where+=key.GetNamesAndValues("");
 				}
 				
 				if((int)QueryScalar(where)>0)
@@ -350,7 +348,11 @@ namespace Syvidex.Data
 						if(pia[i].PropertyType==typeof(string) || pia[i].PropertyType==typeof(System.Char))
 							wherestatement="["+tableattribute.TableName+"].["+pka[0].FieldName+"]="+Function.SingleQuote(value.ToString());
 						else
-							wherestatement="["+tableattribute.TableName+"].["+pka[0].FieldName+"]="+value;
+						{
+							QueryFieldCollection key=new QueryFieldCollection();
+							key.Add(pka[0].FieldName, value);
+							wherestatement="["+tableattribute.TableName+"]."+key.GetNamesAndValues("");
+						}
 						
 						break;
 					}

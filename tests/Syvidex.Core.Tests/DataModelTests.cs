@@ -34,6 +34,19 @@ namespace Syvidex.Core.Tests
 		public double Amount { get; set; }
 	}
 
+	[Table("Visit")]
+	public class Visit : BusinessObject
+	{
+		[PrimaryKey("Day")]
+		public DateTime Day { get; set; }
+
+		[ForeignKey("CustomerID", "Customer", "ID")]
+		public Customer Customer { get; set; }
+
+		[Field("Note")]
+		public string Note { get; set; }
+	}
+
 	public class DataModelTests
 	{
 		internal static XmlDataModel CreateModel()
@@ -67,6 +80,7 @@ namespace Syvidex.Core.Tests
 			model.Scripts.Add(new XmlScript { Context = XmlScriptContext.Last, Statement = "PRINT 'last'" });
 			model.Scripts.Add(new XmlScript { Context = XmlScriptContext.First, Statement = "PRINT 'first'" });
 			model.Scripts.Add(new XmlScript { Context = XmlScriptContext.AfterTables, Statement = "PRINT 'tables'" });
+			model.Scripts.Add(new XmlScript { Context = XmlScriptContext.AfterFunctions, Statement = "PRINT 'functions'" });
 
 			StringWriter xml = new StringWriter();
 			new XmlSerializer(typeof(XmlDataModel)).Serialize(xml, model);
@@ -80,7 +94,7 @@ namespace Syvidex.Core.Tests
 				"ALTER TABLE [dbo].[Customer] ADD CONSTRAINT [PK_Customer] PRIMARY KEY ([ID])",
 				"ALTER TABLE [dbo].[Invoice] ADD CONSTRAINT [PK_Invoice] PRIMARY KEY ([ID])",
 				"ALTER TABLE [dbo].[Invoice] ADD CONSTRAINT [FK_InvoiceCustomerID_CustomerID] FOREIGN KEY ([CustomerID]) REFERENCES [Customer] ([ID])",
-				"CREATE TRIGGER [Customer_Audit] ON [Customer]", "CREATE PROCEDURE [Clean]", "PRINT 'last'" };
+				"CREATE TRIGGER [Customer_Audit] ON [Customer]", "CREATE PROCEDURE [Clean]", "PRINT 'functions'", "PRINT 'last'" };
 			int position = -1;
 			foreach (string statement in order)
 			{
@@ -89,14 +103,15 @@ namespace Syvidex.Core.Tests
 				Assert.Equal(index, script.LastIndexOf(statement));
 				position = index;
 			}
-			Assert.Equal(12, Regex.Matches(script, @"^GO\r?$", RegexOptions.Multiline).Count);
+			Assert.Equal(13, Regex.Matches(script, @"^GO\r?$", RegexOptions.Multiline).Count);
 			Assert.Equal(script, DataModelEngine.GenerateScript(copy, "Shop"));
 		}
 
 		[Fact]
 		public void UnsupportedFieldTypeThrows()
 		{
-			Assert.Throws<Exception>(() => DataModelEngine.GetStatement(new XmlField { Name = "Photo", Type = XmlFieldDataType.Image }));
+			Assert.Equal("[Photo] [image] NULL", DataModelEngine.GetStatement(new XmlField { Name = "Photo", Type = XmlFieldDataType.Image, Nullable = true }));
+			Assert.Throws<Exception>(() => DataModelEngine.GetStatement(new XmlField { Name = "Photo", Type = XmlFieldDataType.None }));
 		}
 
 		[Fact]

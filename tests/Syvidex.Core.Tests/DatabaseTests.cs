@@ -153,6 +153,14 @@ namespace Syvidex.Core.Tests
 				Assert.True(invoice.Customer.Active);
 				Assert.False(invoice.IsIncomplete);
 				Assert.Null(layer.SelectOne<Invoice>(9));
+
+				layer.Execute("CREATE TABLE [Visit] ([Day] [datetime] NOT NULL, [CustomerID] [int] NULL, [Note] [nvarchar](20) NULL)");
+				Visit visit = new Visit { Day = new DateTime(2024, 5, 6, 7, 8, 9), Note = "a" };
+				layer.Save(visit);
+				visit.Note = "b";
+				layer.Save(visit);
+				Assert.Single(layer.Select<Visit>());
+				Assert.Equal("b", layer.SelectOne<Visit>(visit.Day).Note);
 			}
 			finally
 			{

@@ -71,6 +71,23 @@ namespace Syvidex.Core.Tests
 		}
 
 		[Fact]
+		public void ConnectionReadsLinesStringsAndStopsAtTheEnd()
+		{
+			MemoryStream data = new MemoryStream();
+			Connection connection = new Connection(data, Encoding.UTF8);
+			connection.WriteLine("first");
+			connection.Write("ab\u00e9");
+			connection.Write(7);
+			data.Position = 0;
+			Assert.Equal("first", connection.ReadLine());
+			Assert.Equal("a", connection.ReadString(1));
+			Assert.Equal("b\u00e9", connection.ReadString(2));
+			Assert.Equal(7, connection.ReadInt32());
+			Assert.Throws<IOException>(() => connection.ReadByte());
+			Assert.Null(connection.ReadLine());
+		}
+
+		[Fact]
 		public void TcpServerAndClient()
 		{
 			int port = FreePort();
@@ -82,6 +99,7 @@ namespace Syvidex.Core.Tests
 				context.Connection.Close();
 			};
 			server.StartListen();
+			Assert.Throws<SocketException>(() => new TcpServer(port).StartListen());
 			TcpConnection client = null;
 			for (int i = 0; client == null; i++)
 			{
@@ -89,7 +107,10 @@ namespace Syvidex.Core.Tests
 				catch (SocketException) { if (i == 50) throw; Thread.Sleep(20); }
 			}
 			client.Encoding = Encoding.ASCII;
-			client.WriteLine("hello");
+			NetworkStream[] source = Pair();
+			source[0].Write(Encoding.ASCII.GetBytes("hel"), 0, 3);
+			Task.Run(() => { Thread.Sleep(200); source[0].Write(Encoding.ASCII.GetBytes("lo\r\n"), 0, 4); source[0].Close(); });
+			client.Write(source[1]);
 			Assert.Equal("#1 hello", client.ReadLine());
 			Assert.Throws<IOException>(() => client.ReadByte());
 			client.Close();
@@ -103,6 +124,7 @@ namespace Syvidex.Core.Tests
 			byte[] file = new byte[300];
 			for (int i = 0; i < file.Length; i++)
 				file[i] = (byte)('a' + i % 26);
+			file[260] = 0x1A;
 			NetworkStream[] streams = Pair();
 			XModemReader reader = new XModemReader(streams[1]);
 			List<byte> packets = new List<byte>();
@@ -113,6 +135,11 @@ namespace Syvidex.Core.Tests
 			send.Wait();
 			Assert.Equal(file, received.ToArray());
 			Assert.Equal(new byte[] { 1, 2, 3 }, packets);
+
+			NetworkStream[] cut = Pair();
+			cut[0].Write(new byte[] { 1, 1, 0xFE }, 0, 3);
+			cut[0].Close();
+			Assert.Equal("The number of errors has reached the limit.", Assert.Throws<Exception>(() => new XModemReader(cut[1]).Recieve(new MemoryStream())).Message);
 
 			XModemPacket packet = new XModemPacket();
 			packet.PacketNumber = 7;
@@ -171,6 +198,18 @@ namespace Syvidex.Core.Tests
 			Assert.Equal(HttpStatusCode.NotFound, poster.Post(new byte[] { 65 }, "text/plain"));
 			serve.Wait();
 			listener.Stop();
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			Task.Run(() =>
+			{
+				string request = "";
+				byte[] buffer = new byte[4096];
+				using (Socket socket = silent.AcceptSocket())
+					while (!request.EndsWith("\r\n\r\nx"))
+						request += Encoding.ASCII.GetString(buffer, 0, socket.Receive(buffer));
+			});
+			Assert.Throws<WebException>(() => new WebPoster("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/").Post("x"));
+			silent.Stop();
 			Assert.Equal(new[] { "POST text/html hello", "POST text/html again", "POST text/plain A" }, bodies);
 		}
 	}

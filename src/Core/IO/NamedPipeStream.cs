@@ -18,7 +18,7 @@ namespace Syvidex.IO
 		}
 		protected override void Dispose(bool disposing)
 		{
-			if(disposing)
+			if(disposing && stream != null)
 			{
 				stream.Close();
 				stream = null;
@@ -69,7 +69,7 @@ namespace Syvidex.IO
 			using (NamedPipeStream firstpipe = OpenExisting(pipename, servername))
 			{
 				byte[] buffer = new byte[16];
-				firstpipe.Read(buffer, 0, buffer.Length);
+				new Connection(firstpipe).Read(buffer, 0, buffer.Length);
 				Guid g = new Guid(buffer);
 				return OpenExisting(g.ToString("N"), servername);
 			}

@@ -96,7 +96,7 @@ namespace Syvidex.Net
 			{
 				c = data.Read(buffer, 0, chunk);
 				Write(buffer, 0, c);
-			} while (c == chunk);
+			} while (c > 0);
 		}
 
 		public int ReadTimeout

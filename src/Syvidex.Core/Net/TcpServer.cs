@@ -34,6 +34,8 @@ namespace Syvidex.Net
 
         public void StartListen()
         {
+            listener.Start();
+
             // start listening thread
             listening = true;
             listenthread = new Thread(new ThreadStart(ThreadProcListen));
@@ -78,8 +80,6 @@ namespace Syvidex.Net
 
         private void ThreadProcListen()
         {
-            listener.Start();
-
             int accid = 0;
 
             while (listening)

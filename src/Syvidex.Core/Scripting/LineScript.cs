@@ -354,9 +354,9 @@ namespace Syvidex.Scripting
                     if (l < s.Length)
                     {
                         if (d == 0) return s.Substring(i, l);
-                        return s.Substring(s.Length - i - 1, l);
+                        return s.Substring(s.Length - i - l, l);
                     }
-                    return s;
+                    return d == 0 ? s.Substring(i) : s.Substring(0, s.Length - i);
                 }
                 return s.Substring(i);
             }

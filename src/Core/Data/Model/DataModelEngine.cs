@@ -99,6 +99,9 @@ namespace Syvidex.Data.Model
 			foreach (XmlProcedure proc in model.Procedures)
 				sb.AppendLineWithGo(GetStatement(proc));
 
+			foreach (XmlScript script in model.GetScripts(XmlScriptContext.AfterFunctions))
+				sb.AppendLineWithGo(script.Statement);
+
 			foreach (XmlScript script in model.GetScripts(XmlScriptContext.AfterProcedures))
 				sb.AppendLineWithGo(script.Statement);
 
@@ -333,6 +336,7 @@ namespace Syvidex.Data.Model
 				case XmlFieldDataType.String: typename = "[nvarchar](" + field.Size + ")"; break;
 				case XmlFieldDataType.DateTime: typename = "[datetime]"; break;
 				case XmlFieldDataType.Guid: typename = "[uniqueidentifier]"; break;
+				case XmlFieldDataType.Image: typename = "[image]"; break;
 				default:
 					throw new Exception("Unsupported data type \"" + field.Type + "\"");
 			}

@@ -75,7 +75,10 @@ namespace Syvidex.IO
 			{
 				try
 				{
-					remaining += stream.Read(buffer, offset + remaining, size - remaining);
+					int count = stream.Read(buffer, offset + remaining, size - remaining);
+					if (count == 0)
+						throw new IOException("The connection was closed by the remote host.");
+					remaining += count;
 				}
 				catch (IOException)
 				{
@@ -112,10 +115,15 @@ namespace Syvidex.IO
 			if (len <= 0)
 				return String.Empty;
 
-			if (!encoding.IsSingleByte)
-				len *= 2;
+			if (encoding.IsSingleByte)
+				return encoding.GetString(ReadBuffer(len), 0, len);
 
-			return encoding.GetString(ReadBuffer(len), 0, len);
+			Decoder decoder = encoding.GetDecoder();
+			char[] chars = new char[len + 1];
+			int count = 0;
+			while (count < len)
+				count += decoder.GetChars(ReadBuffer(1), 0, 1, chars, count);
+			return new string(chars, 0, count);
 		}
 
 		public byte ReadByte()
@@ -170,7 +178,18 @@ namespace Syvidex.IO
 			if (!stream.CanRead)
 				throw new InvalidOperationException("Can't read from the stream.");
 
-			return new StreamReader(stream, encoding).ReadLine();
+			Decoder decoder = encoding.GetDecoder();
+			StringBuilder line = new StringBuilder();
+			char[] chars = new char[2];
+			int b;
+			while ((b = stream.ReadByte()) >= 0)
+			{
+				int count = decoder.GetChars(new byte[] { (byte)b }, 0, 1, chars, 0);
+				if (count > 0 && chars[0] == '\n')
+					break;
+				line.Append(chars, 0, count);
+			}
+			return b < 0 && line.Length == 0 ? null : line.ToString().TrimEnd('\r');
 		}
 
 		#endregion

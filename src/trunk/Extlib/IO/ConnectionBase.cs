@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 
 namespace Syvidex.IO
@@ -13,7 +14,14 @@ namespace Syvidex.IO
         public byte[] ReadBuffer(int size)
         {
             byte[] buf = new byte[size];
-            Read(buf, 0, size);
+            int count = 0;
+            while (count < size)
+            {
+                int read = Read(buf, count, size - count);
+                if (read == 0)
+                    throw new IOException("The connection was closed by the remote host.");
+                count += read;
+            }
             return buf;
         }
 

@@ -22,7 +22,10 @@ namespace Syvidex.IO
             int offset = 0;
             while (offset < len)
             {
-                offset += stream.Read(buf, offset, len - offset);
+                int count = stream.Read(buf, offset, len - offset);
+                if (count == 0)
+                    throw new IOException("The connection was closed by the remote host.");
+                offset += count;
             }
 
             return buf;
@@ -333,13 +336,11 @@ namespace Syvidex.IO
         {
             int i = -1;
 
-            for (int n = 0; n < array.Length; n++)
+            for (int n = array.Length - 1; n >= 0; n--)
             {
-                if (array[n] == lookfor)
-                {
-                    i = n;
+                if (array[n] != lookfor)
                     break;
-                }
+                i = n;
             }
 
             return i;

@@ -50,7 +50,7 @@ namespace Syvidex.Net
             {
                 response = (HttpWebResponse)post.GetResponse();
             }
-            catch (WebException e)
+            catch (WebException e) when (e.Response != null)
             {
                 response = (System.Net.HttpWebResponse)e.Response;
             }
