@@ -31,4 +31,8 @@ namespace Syvidex.Data
 		bool IsNull(string name);
 		void Fill(DataTable table);
 	}
+
+	public delegate void DatabaseTraceEventHandler(object sender, DatabaseTraceEventArgs e);
+
+	public delegate void DatabaseExecuteEventHandler(object sender, DatabaseExecuteEventArgs e);
 }

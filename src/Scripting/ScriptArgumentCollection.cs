@@ -3,18 +3,8 @@ using System.Collections.Generic;
 
 namespace Syvidex.Scripting
 {
-	public enum ScriptArgumentType
+	[Serializable()]
+	public class ScriptArgumentCollection : List<ScriptArgument>
 	{
-		None,
-		
-		Variable,
-		
-		String,
-		
-		Number,
-		
-		List,
-		
-		Calculation
 	}
 }

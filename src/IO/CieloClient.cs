@@ -1,4 +1,0 @@
-namespace Syvidex.IO
-{
-	public delegate void CarrierDetectSignalEventHandler(object sender);
-}

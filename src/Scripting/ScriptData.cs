@@ -1,4 +1,0 @@
-namespace Syvidex.Scripting
-{
-	public delegate void ScriptDataEventHandler(object sender, ScriptDataEventArgs e);
-}
