@@ -151,11 +151,11 @@ namespace Syvidex
 				AssignTo(subcontrol);
 		}
 
-		public static string BuildFileName(string path, string applicationname, string languageidenfifier)
+		public static string BuildFileName(string path, string applicationname, string languageidentifier)
 		{
 			string ret = Function.AddTrailingChar(path, '\\') + applicationname;
-			if (!String.IsNullOrEmpty(languageidenfifier))
-				ret += "." + languageidenfifier;
+			if (!String.IsNullOrEmpty(languageidentifier))
+				ret += "." + languageidentifier;
 			ret += ".lng";
 			return ret;
 		}

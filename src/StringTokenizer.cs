@@ -4,7 +4,7 @@ namespace Syvidex {
     public class StringTokenizer {
         private string data = "";
 
-        private string golbaltoken = " ";
+        private string globaltoken = " ";
         private char globalqualifier = '\0';
 
         private int len = 0;
@@ -18,7 +18,7 @@ namespace Syvidex {
         }
 
         public StringTokenizer(string data, string token) : this(data) {
-            golbaltoken = token;
+            globaltoken = token;
         }
 
         public StringTokenizer(string data, string token, char qualifier) : this(data, token) {
@@ -38,7 +38,7 @@ namespace Syvidex {
         }
 
         public string GetNext() {
-            return Extract(golbaltoken, globalqualifier);
+            return Extract(globaltoken, globalqualifier);
         }
 
         public string GetNext(string token) {

@@ -14,23 +14,23 @@ namespace Syvidex.Barcodes
         /// <returns>Checksum character</returns>
         public static char CalculateCheckSum(string code)
         {
-            string code_arr;
-            int eo, o, e, resultat;
+            string digits;
+            int parity, total, check;
             if (code.Length > 0)
             {
-                code_arr = "0123456789";
-                eo = code.Length & 1;
-                int[] ret = { 0, 0 };
+                digits = "0123456789";
+                parity = code.Length & 1;
+                int[] sums = { 0, 0 };
 
                 for (int i = code.Length - 1; i > -1; i--)
                 {
-                    if (code_arr.IndexOf(code[i]) < 0)
+                    if (digits.IndexOf(code[i]) < 0)
                         throw new Exception("Invalid characters in code.");
-                    ret[((i & 1) == eo ? 0 : 1)] += byte.Parse(code[i].ToString());
+                    sums[((i & 1) == parity ? 0 : 1)] += byte.Parse(code[i].ToString());
                 }
-                o = ret[1] * 3 + ret[0];
-                e = 10 - (o % 10);
-                return (e > 9 ? 0 : e).ToString()[0];
+                total = sums[1] * 3 + sums[0];
+                check = 10 - (total % 10);
+                return (check > 9 ? 0 : check).ToString()[0];
             }
             else
                 throw new Exception("The code is empty.");

@@ -17,7 +17,7 @@ namespace Syvidex.Barcodes
             Items = new List<Item>();
         }
 
-        private int IntexOf(BarcodeDataType type)
+        private int IndexOf(BarcodeDataType type)
         {
             for (int i = 0; i < Items.Count; i++)
                 if (Items[i].Type == type)
@@ -29,7 +29,7 @@ namespace Syvidex.Barcodes
         /// </summary>
         public bool Contains(BarcodeDataType type)
         {
-            return IntexOf(type)>-1;
+            return IndexOf(type)>-1;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Syvidex.Barcodes
         /// </summary>
         public object GetData(BarcodeDataType type)
         {
-            int i = IntexOf(type);
+            int i = IndexOf(type);
             if (i>-1)
                 return Items[i].Data;
             return null;

@@ -86,8 +86,8 @@ namespace Syvidex.Data
 
 		public bool GetBoolean(string name)
 		{
-			string rv = row[name].GetType().ToString();
-			switch (rv)
+			string typename = row[name].GetType().ToString();
+			switch (typename)
 			{
 				case "System.Boolean":
 					return (bool)row[name];
@@ -95,14 +95,14 @@ namespace Syvidex.Data
 					return false;
 
 				default:
-					throw new InvalidCastException(string.Format(converterrormsg, name, rv, "System.Boolean"));
+					throw new InvalidCastException(string.Format(converterrormsg, name, typename, "System.Boolean"));
 			}
 		}
 
 		public DateTime GetDateTime(string name)
 		{
-			string rv = row[name].GetType().ToString();
-			switch (rv)
+			string typename = row[name].GetType().ToString();
+			switch (typename)
 			{
 				case "System.DateTime":
 					return (DateTime)row[name];
@@ -110,14 +110,14 @@ namespace Syvidex.Data
 					return new DateTime(0);
 
 				default:
-					throw new InvalidCastException(string.Format(converterrormsg, name, rv, "System.DateTime"));
+					throw new InvalidCastException(string.Format(converterrormsg, name, typename, "System.DateTime"));
 			}
 		}
 
 		public double GetDouble(string name)
 		{
-			string rv = row[name].GetType().ToString();
-			switch (rv)
+			string typename = row[name].GetType().ToString();
+			switch (typename)
 			{
 				case "System.Double":
 					return (double)row[name];
@@ -133,14 +133,14 @@ namespace Syvidex.Data
 						return 0.0;
 					}
 				default:
-					throw new InvalidCastException(string.Format(converterrormsg, name, rv, "System.Double"));
+					throw new InvalidCastException(string.Format(converterrormsg, name, typename, "System.Double"));
 			}
 		}
 
 		public int GetInteger(string name)
 		{
-			string rv = row[name].GetType().ToString();
-			switch (rv)
+			string typename = row[name].GetType().ToString();
+			switch (typename)
 			{
 				case "System.Int32":
 					return (int)row[name];
@@ -158,14 +158,14 @@ namespace Syvidex.Data
 						return 0;
 					}
 				default:
-					throw new InvalidCastException(string.Format(converterrormsg, name, rv, "System.Int32"));
+					throw new InvalidCastException(string.Format(converterrormsg, name, typename, "System.Int32"));
 			}
 		}
 
 		public string GetString(string name)
 		{
-			string rv = row[name].GetType().ToString();
-			switch (rv)
+			string typename = row[name].GetType().ToString();
+			switch (typename)
 			{
 				case "System.String":
 					return (string)row[name];
@@ -173,7 +173,7 @@ namespace Syvidex.Data
 					return "";
 
 				default:
-					throw new InvalidCastException(string.Format(converterrormsg, name, rv, "System.String"));
+					throw new InvalidCastException(string.Format(converterrormsg, name, typename, "System.String"));
 			}
 		}
 

@@ -117,11 +117,11 @@ namespace Syvidex.Data
             return field.Value;
         }
 
-        public void Add(string name, string value, string anull)
+        public void Add(string name, string value, string nullvalue)
         {
             Field field = new Field(name, DataType.String);
 
-            if (value == anull)
+            if (value == nullvalue)
                 field.IsNull = true;
             else
                 field.StringValue = value;
@@ -136,11 +136,11 @@ namespace Syvidex.Data
             this.Add(field);
         }
 
-        public void Add(string name, int value, int anull)
+        public void Add(string name, int value, int nullvalue)
         {
             Field field = new Field(name, DataType.Int32);
 
-            if (value == anull)
+            if (value == nullvalue)
                 field.IsNull = true;
             else
                 field.Int32Value = value;
@@ -155,11 +155,11 @@ namespace Syvidex.Data
             this.Add(field);
         }
 
-        public void Add(string name, double value, double anull)
+        public void Add(string name, double value, double nullvalue)
         {
             Field field = new Field(name, DataType.Double);
 
-            if (value == anull)
+            if (value == nullvalue)
                 field.IsNull = true;
             else
                 field.DoubleValue = value;
@@ -174,11 +174,11 @@ namespace Syvidex.Data
             this.Add(field);
         }
 
-        public void Add(string name, bool value, bool anull)
+        public void Add(string name, bool value, bool nullvalue)
         {
             Field field = new Field(name, DataType.Boolean);
 
-            if (value == anull)
+            if (value == nullvalue)
                 field.IsNull = true;
             else
                 field.BooleanValue = value;
@@ -193,11 +193,11 @@ namespace Syvidex.Data
             this.Add(field);
         }
 
-        public void Add(string name, DateTime value, DateTime anull)
+        public void Add(string name, DateTime value, DateTime nullvalue)
         {
             Field field = new Field(name, DataType.DateTime);
 
-            if (value == anull)
+            if (value == nullvalue)
                 field.IsNull = true;
             else
                 field.DateTimeValue = value;

@@ -111,11 +111,11 @@ namespace Syvidex.EPC
 			public byte IndividualAssetReferenceStart;
 			public byte IndividualAssetReferenceLength;
 
-			public PartitionType(byte companyprefixslength, byte individualassetreferencelength)
+			public PartitionType(byte companyprefixlength, byte individualassetreferencelength)
 			{
-				System.Diagnostics.Debug.Assert((companyprefixslength + individualassetreferencelength) == 82, "The specified partitiontype is invalid.");
+				System.Diagnostics.Debug.Assert((companyprefixlength + individualassetreferencelength) == 82, "The specified partitiontype is invalid.");
 				CompanyPrefixStart = 14;
-				CompanyPrefixLength = companyprefixslength;
+				CompanyPrefixLength = companyprefixlength;
 				IndividualAssetReferenceStart = (byte)(CompanyPrefixStart + CompanyPrefixLength);
 				IndividualAssetReferenceLength = individualassetreferencelength;
 			}

@@ -121,11 +121,11 @@ namespace Syvidex.EPC
 			public byte AssetTypeStart;
 			public byte AssetTypeLength;
 			
-			public PartitionType(byte companyprefixslength, byte assettypelength)
+			public PartitionType(byte companyprefixlength, byte assettypelength)
 			{
-				System.Diagnostics.Debug.Assert((companyprefixslength + assettypelength) == 44, "The specified partitiontype is invalid.");
+				System.Diagnostics.Debug.Assert((companyprefixlength + assettypelength) == 44, "The specified partitiontype is invalid.");
 				CompanyPrefixStart = 14;
-				CompanyPrefixLength = companyprefixslength;
+				CompanyPrefixLength = companyprefixlength;
 				AssetTypeStart = (byte)(CompanyPrefixStart + CompanyPrefixLength);
 				AssetTypeLength = assettypelength;
 			}

@@ -120,13 +120,13 @@ namespace Syvidex.EPC
 			public byte ItemReferenceStart;
 			public byte ItemReferenceLength;
 
-			public PartitionType(byte companyprefixslength, byte assettypelength)
+			public PartitionType(byte companyprefixlength, byte itemreferencelength)
 			{
-				System.Diagnostics.Debug.Assert((companyprefixslength + assettypelength) == 44, "The specified partitiontype is invalid.");
+				System.Diagnostics.Debug.Assert((companyprefixlength + itemreferencelength) == 44, "The specified partitiontype is invalid.");
 				CompanyPrefixStart = 14;
-				CompanyPrefixLength = companyprefixslength;
+				CompanyPrefixLength = companyprefixlength;
 				ItemReferenceStart = (byte)(CompanyPrefixStart + CompanyPrefixLength);
-				ItemReferenceLength = assettypelength;
+				ItemReferenceLength = itemreferencelength;
 			}
 		}
 	}

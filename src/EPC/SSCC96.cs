@@ -96,11 +96,11 @@ namespace Syvidex.EPC
 			public byte SerialReferenceStart;
 			public byte SerialReferenceLength;
 
-			public PartitionType(byte companyprefixslength, byte serialreferencelength)
+			public PartitionType(byte companyprefixlength, byte serialreferencelength)
 			{
-				System.Diagnostics.Debug.Assert((companyprefixslength + serialreferencelength) == 58, "The specified partition type is invalid.");
+				System.Diagnostics.Debug.Assert((companyprefixlength + serialreferencelength) == 58, "The specified partition type is invalid.");
 				CompanyPrefixStart = 14;
-				CompanyPrefixLength = companyprefixslength;
+				CompanyPrefixLength = companyprefixlength;
 				SerialReferenceStart = (byte)(CompanyPrefixStart + CompanyPrefixLength);
 				SerialReferenceLength = serialreferencelength;
 			}

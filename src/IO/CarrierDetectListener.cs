@@ -21,12 +21,12 @@ namespace Syvidex.IO
 		{
 			if (Signal != null && e.EventType == SerialPinChange.CDChanged && port.CDHolding)
 			{
-				DateTime atime = DateTime.Now;
-				TimeSpan t = atime - lastsignaltime;
+				DateTime now = DateTime.Now;
+				TimeSpan t = now - lastsignaltime;
 				if (t > new TimeSpan(0,0,0,0,noisedelaytime))
 				{
 					Signal(this);
-					lastsignaltime = atime;
+					lastsignaltime = now;
 				}
 			}
 		}

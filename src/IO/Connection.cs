@@ -70,15 +70,15 @@ namespace Syvidex.IO
 			if (size == 0)
 				return 0;
 
-			int remaining = 0;
-			while (remaining < size)
+			int total = 0;
+			while (total < size)
 			{
 				try
 				{
-					int count = stream.Read(buffer, offset + remaining, size - remaining);
+					int count = stream.Read(buffer, offset + total, size - total);
 					if (count == 0)
 						throw new IOException("The connection was closed by the remote host.");
-					remaining += count;
+					total += count;
 				}
 				catch (IOException)
 				{
@@ -91,7 +91,7 @@ namespace Syvidex.IO
 						throw;
 				}
 			}
-			return remaining;
+			return total;
 		}
 		
 		[Obsolete("Use Connection.Read(Byte[],Int32,Int32)")]

@@ -6,8 +6,8 @@ namespace Syvidex.IO
 {
     public abstract class ConnectionBase : IConnection
     {
-        private Encoding __encoding = Encoding.Default;
-        private string __newline = "\r\n";
+        private Encoding encoding = Encoding.Default;
+        private string newline = "\r\n";
 
         #region Block read methods
 
@@ -157,7 +157,7 @@ namespace Syvidex.IO
 
         public void WriteLine(string value)
         {
-            this.Write(value + this.__newline);
+            this.Write(value + this.newline);
         }
         #endregion
 
@@ -171,12 +171,12 @@ namespace Syvidex.IO
         {
             get
             {
-                return this.__encoding;
+                return this.encoding;
             }
             set
             {
                 if (value.IsSingleByte || value == Encoding.Unicode)
-                    this.__encoding = value;
+                    this.encoding = value;
                 else
                     throw new InvalidOperationException("The encoding " + value.ToString() + " is not supported in this context.");
             }
@@ -186,11 +186,11 @@ namespace Syvidex.IO
         {
             get
             {
-                return this.__newline;
+                return this.newline;
             }
             set
             {
-                this.__newline = value;
+                this.newline = value;
             }
         }
 		#endregion

@@ -31,10 +31,10 @@ namespace Syvidex.IO
 
         public override string ReadString(string section, string name, string defaultvalue)
         {
-            int MaxLength = 255;
-            byte[] bytes = new byte[MaxLength];
-            int Length = GetPrivateProfileString(section, name, defaultvalue, bytes, MaxLength, filename);
-            return System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, Length);
+            int maxlength = 255;
+            byte[] bytes = new byte[maxlength];
+            int length = GetPrivateProfileString(section, name, defaultvalue, bytes, maxlength, filename);
+            return System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, length);
         }
 
         public override void Write(string section, string name, string value)
@@ -45,10 +45,10 @@ namespace Syvidex.IO
 
         public override string[] ReadSection(string section)
         {
-            int MaxLength = 16384; // allow for up to max 16k of data...
-            byte[] bytes=new byte[MaxLength];
-            int Length = GetPrivateProfileString(section, null, null, bytes, MaxLength, filename);
-            string data = System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, Length);
+            int maxlength = 16384; // allow for up to max 16k of data...
+            byte[] bytes=new byte[maxlength];
+            int length = GetPrivateProfileString(section, null, null, bytes, maxlength, filename);
+            string data = System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, length);
             List<string> values = new List<string>();
             while (data != "")
             {
@@ -60,10 +60,10 @@ namespace Syvidex.IO
 
         public override string[] ReadSections(string mask)
         {
-            int MaxLength = 16384; // allow for up to max 16k of data...
-            byte[] bytes = new byte[MaxLength];
-            int Length = GetPrivateProfileString(null, null, null, bytes, MaxLength, filename);
-            string data = System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, Length);
+            int maxlength = 16384; // allow for up to max 16k of data...
+            byte[] bytes = new byte[maxlength];
+            int length = GetPrivateProfileString(null, null, null, bytes, maxlength, filename);
+            string data = System.Text.Encoding.GetEncoding(1252).GetString(bytes, 0, length);
             List<string> sections = new List<string>();
             while (data != "")
             {

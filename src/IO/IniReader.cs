@@ -106,10 +106,10 @@ namespace Syvidex.IO
                 return defaultvalue;
         }
 
-        public override string[] ReadSection(string Section)
+        public override string[] ReadSection(string section)
         {
             List<string> values = new List<string>();
-            int i=FindSection(Section);
+            int i=FindSection(section);
 
             if (i >= 0)
             {

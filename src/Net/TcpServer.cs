@@ -80,14 +80,14 @@ namespace Syvidex.Net
 
         private void ThreadProcListen()
         {
-            int accid = 0;
+            int connectionid = 0;
 
             while (listening)
             {
                 try
                 {
                     Socket socket = listener.AcceptSocket();
-                    TcpConnectionContext context = new TcpConnectionContext(socket, ++accid);
+                    TcpConnectionContext context = new TcpConnectionContext(socket, ++connectionid);
                     lock (handlers)
                     {
                         handlers.Add(new TcpConnectionHandler(this, context));

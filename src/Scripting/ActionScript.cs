@@ -54,15 +54,15 @@ namespace Syvidex.Scripting
 						{
 							if (current.Length == 1)
 								throw new ScriptException("Variable name expected.", line);
-							ScriptAssigment ass = ParseAssignment(current);
-							ass.ScriptLine = line;
+							ScriptAssigment assignment = ParseAssignment(current);
+							assignment.ScriptLine = line;
 							if (current.Length == 0)
 								throw new ScriptException("Statement expected.", line);
 							if (current.IsLetter_)
-								ass.Statement = ParseStatement(current);
+								assignment.Statement = ParseStatement(current);
 							else
-								ass.Statement = new ScriptStatement() { Command = null, Arguments = ParseArguments(current) };
-							currentfunc.AddElement(ass, line);
+								assignment.Statement = new ScriptStatement() { Command = null, Arguments = ParseArguments(current) };
+							currentfunc.AddElement(assignment, line);
 						}
 						#endregion
 						#region Handle test statements

@@ -202,30 +202,30 @@ namespace Syvidex.Scripting
                             break;
                         case macrotoken:
                             Macro macro = macros.GetMacro(ident);
-                            string rawse = ExtractParameterString(ref script); // will remove macro parameters
+                            string rawparameters = ExtractParameterString(ref script); // will remove macro parameters
 
                             if (macro != null)
                             {
                                 ParamList pl = new ParamList();
                                 pl.LineSeparator = ";";
-                                int rpi = 0;
-                                while (rawse.Length > 0)
+                                int parameterindex = 0;
+                                while (rawparameters.Length > 0)
                                 {
                                     string s;
-                                    int x2 = FindParameterSeparator(rawse);
+                                    int x2 = FindParameterSeparator(rawparameters);
                                     if (x2 > -1)
                                     {
-                                        s = rawse.Substring(0, x2);
-                                        rawse = rawse.Remove(0, x2 + 1);
+                                        s = rawparameters.Substring(0, x2);
+                                        rawparameters = rawparameters.Remove(0, x2 + 1);
                                     }
                                     else
                                     {
-                                        s = rawse;
-                                        rawse = string.Empty;
+                                        s = rawparameters;
+                                        rawparameters = string.Empty;
                                     }
                                     if (!macro.SkipParsing) s = Parse(s);
-                                    if (rpi < macro.Parameters.Length) pl.Add(macro.Parameters[rpi], s);
-                                    rpi++;
+                                    if (parameterindex < macro.Parameters.Length) pl.Add(macro.Parameters[parameterindex], s);
+                                    parameterindex++;
                                 }
                                 if (IdentifierFound != null) IdentifierFound(this, new LineScriptEventArgs(LineScriptIdentifierType.Macro, ident, pl.ToString()));
                                 sb.Append(macro.Method(this, pl));

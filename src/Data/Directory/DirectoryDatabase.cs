@@ -36,10 +36,10 @@ namespace Syvidex.Data.Directory
 				MemoryStream ms = new MemoryStream();
 				ms.Write(DDB_SIGNATURE, 0, DDB_SIGNATURE.Length);
 				ms.WriteByte(DDB_VERSION);
-				byte[] g = BitConverter.GetBytes(DateTime.Now.Ticks);
-				ms.Write(g, 0, g.Length);
-				byte[] padd = new byte[MAX_ITEMDATA_SIZE - ms.Length];
-				ms.Write(padd, 0, padd.Length);
+				byte[] ticks = BitConverter.GetBytes(DateTime.Now.Ticks);
+				ms.Write(ticks, 0, ticks.Length);
+				byte[] padding = new byte[MAX_ITEMDATA_SIZE - ms.Length];
+				ms.Write(padding, 0, padding.Length);
 				InternalCreateItem(PID_ROOT, TYPE_SYSTEM, DATA_BINARY, ms.ToArray());
 			}
 			else

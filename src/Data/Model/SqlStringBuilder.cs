@@ -6,7 +6,7 @@ namespace Syvidex.Data.Model {
         private const string OPT = "GO --OPT";
 
         private StringBuilder s;
-        private bool _Modified;
+        private bool modified;
 
         public SqlStringBuilder() {
             s = new StringBuilder();
@@ -16,8 +16,8 @@ namespace Syvidex.Data.Model {
         public override string ToString() => s.ToString();
 
         public bool Modified {
-            get => _Modified;
-            set => _Modified = value;
+            get => modified;
+            set => modified = value;
         }
 
         public void Append(string value, params object[] args) {
