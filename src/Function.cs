@@ -213,13 +213,10 @@ namespace Syvidex
 		{
 			if (value == null)
 			{
-				if (value == null)
-				{
-					if (throwException)
-						throw new ArgumentException("The value is null.");
-					else
-						return 0.0;
-				}
+				if (throwException)
+					throw new ArgumentException("The value is null.");
+				else
+					return 0.0;
 			}
 			value = value.Trim()
 				.Replace(".", DECIMALSEPARATOR)
@@ -455,8 +452,7 @@ namespace Syvidex
 
 			if (weekdayjan1 == 4 || weekdaydec1 == 4)
 				bigweek = true;
-			int x = (int)Math.Ceiling((double)(day - daysjan1) / 7);
-			int week = x;
+			int week = (int)Math.Ceiling((double)(day - daysjan1) / 7);
 			if (daysjan1 >= 4)
 				week++;
 			if (week > 52 && !bigweek)

@@ -146,8 +146,7 @@ namespace Syvidex.Barcodes
                 case 2: mult = 100; break;
                 case 3: mult = 1000; break;
             }
-            int i = Convert.ToInt32(value * mult);
-            return i.ToString().PadLeft(length, '0');
+            return Convert.ToInt32(value * mult).ToString().PadLeft(length, '0');
         }
     }
 }

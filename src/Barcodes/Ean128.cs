@@ -67,14 +67,14 @@ namespace Syvidex.Barcodes
                     int dec = Convert.ToInt32(barcode[3].ToString());
                     barcode = barcode.Remove(0, 4);
                     int weight = Convert.ToInt32(Function.ExtractString(ref barcode, 6));
-                    ean128.NetWeight = (double)weight / Math.Pow(10.0, (double)dec);
+                    ean128.NetWeight = weight / Math.Pow(10.0, dec);
                 }
                 else if (barcode.StartsWith("311"))
                 {
                     int dec = Convert.ToInt32(barcode[3].ToString());
                     barcode = barcode.Remove(0, 4);
                     int length = Convert.ToInt32(Function.ExtractString(ref barcode, 6));
-                    ean128.Length = (double)length / Math.Pow(10.0, (double)dec);
+                    ean128.Length = length / Math.Pow(10.0, dec);
                 }
                 else if (barcode.StartsWith("15") || barcode.StartsWith("17"))
                 {

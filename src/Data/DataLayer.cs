@@ -124,7 +124,7 @@ namespace Syvidex.Data
 			object result=QueryScalar("select @@identity");
 			
 			if(result.GetType()==typeof(Decimal))
-				return Convert.ToInt32((Decimal)result);
+				return Convert.ToInt32(result);
 			else
 				throw new Exception("Invalid identity value type: "+result.GetType());
 		}
@@ -272,7 +272,7 @@ namespace Syvidex.Data
 					{
 						string fieldname=field.Expression!=null?field.Expression:field.FieldName;
 
-						object value=((IDataRecord)reader)[fieldname];
+						object value=reader[fieldname];
 
 						if(field.PropertyType.IsEnum)
 							value=Enum.Parse(field.PropertyType, value.ToString());

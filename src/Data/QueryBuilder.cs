@@ -245,7 +245,7 @@ namespace Syvidex.Data
             }
             else
             {
-                this.Add(name, (int)0, (int)0);
+                this.Add(name, 0, 0);
             }
         }
 

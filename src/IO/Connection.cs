@@ -255,8 +255,7 @@ namespace Syvidex.IO
 
 		public void Write(byte value)
 		{
-			byte[] buffer = new byte[] { value };
-			WriteBuffer(buffer);
+			WriteBuffer(new byte[] { value });
 		}
 
 		public void Write(bool value)

@@ -27,44 +27,37 @@ namespace Syvidex.IO
 
         public byte ReadByte()
         {
-            byte[] buf = this.ReadBuffer(1);
-            return buf[0];
+            return this.ReadBuffer(1)[0];
         }
 
         public bool ReadBoolean()
         {
-            byte[] buf = this.ReadBuffer(1);
-            return (buf[0] > 0);
+            return this.ReadBuffer(1)[0] > 0;
         }
 
         public char ReadChar()
         {
-            string s = ReadString(1);
-            return s[0];
+            return ReadString(1)[0];
         }
 
         public short ReadInt16()
         {
-            byte[] buf = ReadBuffer(2);
-            return BitConverter.ToInt16(buf, 0);
+            return BitConverter.ToInt16(ReadBuffer(2), 0);
         }
 
         public ushort ReadUInt16()
         {
-            byte[] buf = ReadBuffer(2);
-            return BitConverter.ToUInt16(buf, 0);
+            return BitConverter.ToUInt16(ReadBuffer(2), 0);
         }
 
         public int ReadInt32()
         {
-            byte[] buf = ReadBuffer(4);
-            return BitConverter.ToInt32(buf, 0);
+            return BitConverter.ToInt32(ReadBuffer(4), 0);
         }
 
         public uint ReadUInt32()
         {
-            byte[] buf = ReadBuffer(4);
-            return BitConverter.ToUInt32(buf, 0);
+            return BitConverter.ToUInt32(ReadBuffer(4), 0);
         }
 
         public string ReadString(int length)
@@ -78,8 +71,7 @@ namespace Syvidex.IO
             else
                 throw new InvalidOperationException("The specified encoding can't be used for string read operations.");
 
-            byte[] buf = ReadBuffer(realLength);
-            return this.Encoding.GetString(buf);
+            return this.Encoding.GetString(ReadBuffer(realLength));
         }
 
         public virtual string ReadLine()
@@ -119,10 +111,7 @@ namespace Syvidex.IO
 
         public void Write(byte value)
         {
-            byte[] buffer = new byte[1];
-            buffer[0] = value;
-
-            this.Write(buffer);
+            this.Write(new byte[] { value });
         }
 
         public void Write(bool value)

@@ -49,11 +49,9 @@ namespace Syvidex.IO
 			{
 				len = br.ReadUInt32();
 				byte[] parampacket = br.ReadBytes((int)len);
-				VariableCollection col = 
-					VariableCollection.Parse(
-						System.Text.Encoding.Unicode.GetString(parampacket, 0, parampacket.Length)
-						.Replace(ITEMSEP, "\r"));
-				result.Parameters = col;
+				result.Parameters = VariableCollection.Parse(
+					System.Text.Encoding.Unicode.GetString(parampacket, 0, parampacket.Length)
+					.Replace(ITEMSEP, "\r"));
 			}
 			if ((flags & DataPacketFlags.HasData) > 0)
 			{

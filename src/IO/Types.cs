@@ -14,7 +14,7 @@ namespace Syvidex.IO
 	
 	public enum DataPacketType : byte
 	{
-		None=default(byte),
+		None=0,
 		
 		Request=(byte)'*',
 		

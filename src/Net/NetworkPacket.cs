@@ -52,9 +52,7 @@ namespace Syvidex.Net
 		
 		public byte[] GetBytes()
 		{
-			byte[] header=new byte[] { (byte)packettype, (byte)packetflags };
-			
-			return header;
+			return new byte[] { (byte)packettype, (byte)packetflags };
 		}
 		
 		public void SetHeader(byte[] header)

@@ -74,7 +74,7 @@ namespace Syvidex.Net
 		private int ReadAsync(byte[] buffer, int offset, int size)
 		{
 			IAsyncResult ar = stream.BeginRead(buffer, offset, size, null, stream);
-			if (ar.AsyncWaitHandle.WaitOne((int)readtimeout, false))
+			if (ar.AsyncWaitHandle.WaitOne(readtimeout, false))
 			{
 				int count = stream.EndRead(ar);
 				if (count == 0 && size > 0)

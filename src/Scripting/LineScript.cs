@@ -507,7 +507,7 @@ namespace Syvidex.Scripting
                 string par = string.Empty;
                 foreach (string s in parameters) par += s + ";";
                 par = Function.RemoveTrailingChar(par, ';');
-                return name + "(" + (par != string.Empty ? par : string.Empty) + ")";
+                return name + "(" + par + ")";
             }
         }
 

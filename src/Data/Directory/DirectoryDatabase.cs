@@ -48,7 +48,7 @@ namespace Syvidex.Data.Directory
 				if (recs.Length > 0)
 				{
 					MemoryStream ms = new MemoryStream(recs[0].Data);
-					byte[] buf = new byte[3];
+					byte[] buf = new byte[DDB_SIGNATURE.Length];
 					ms.Read(buf, 0, buf.Length);
 					if (buf[0] != DDB_SIGNATURE[0] || buf[1] != DDB_SIGNATURE[1] || buf[2] != DDB_SIGNATURE[2])
 						throw new Exception("Invalid directory database. Invalid signature.");
@@ -178,10 +178,7 @@ namespace Syvidex.Data.Directory
 			{
 				DirectoryTable.Item[] items = table.ReadSubItems(id);
 				for (int i = 0; i < items.Length; i++)
-				{
-					DirectoryTable.Item it = items[i];
-					InternalDeleteItem(it.ID);
-				}
+					InternalDeleteItem(items[i].ID);
 			}
 			item.Flags[0] |= FLAG_DELETED;
 			table.Write(item);

@@ -24,7 +24,6 @@ namespace Syvidex.Data.Model
 
 		public void ExecuteScript(string script)
 		{
-			int line = 0;
 			StringBuilder stmt = new StringBuilder();
 
 			using (StringReader reader = new StringReader(script))
@@ -32,7 +31,6 @@ namespace Syvidex.Data.Model
 				string s;
 				while ((s = reader.ReadLine()) != null)
 				{
-					line++;
 					if (s.StartsWith("GO"))
 					{
 						bool optional = s.EndsWith("--OPT");
@@ -309,7 +307,6 @@ namespace Syvidex.Data.Model
 
 		public static string GetStatement(XmlTable table)
 		{
-			string schema = string.IsNullOrEmpty(table.Schema) ? "dbo" : table.Schema;
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine(string.Format("CREATE TABLE {0} (", FormatObjectSchemaAndName(table)));
 			foreach (XmlField field in table.Fields)
