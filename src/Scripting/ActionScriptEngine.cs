@@ -47,7 +47,7 @@ namespace Syvidex.Scripting
 
 				context.Variables.Add(function.Arguments[i], value);
 
-				if (value != null && value is ScriptArray)
+				if (value is ScriptArray)
 				{
 					ScriptArray list = (ScriptArray)value;
 					for (int item = 0; item < list.Count; item++)
@@ -84,32 +84,24 @@ namespace Syvidex.Scripting
 			}
 			else if (statement.Command == null)
 				context.Variables.Add(VAR_RETURN, args.GetValue(0));
+			else if (statement.Command == ActionScript.ID_TRACE)
+				OnTrace(args.GetString(0));
+			else if (statement.Command == ActionScript.ID_RUN)
+				_RUN(args, context.Variables);
+			else if (statement.Command == ActionScript.ID_CMD)
+				_CMD(args, context.Variables);
+			else if (statement.Command == "INPUT")
+				_INPUT(args, context.Variables);
+			else if (statement.Command == "OUTPUT")
+				_OUTPUT(args, context.Variables);
+			else if (statement.Command == "RANDOM")
+				_RANDOM(args, context.Variables);
+			else if (statement.Command == "WAIT")
+				_WAIT(args, context.Variables);
+			else if (script.Functions.Contains(statement.Command))
+				RunFunction(statement.Command, args, context);
 			else
-				if (statement.Command == "TRACE")
-					OnTrace(args.GetString(0));
-				else
-					if (statement.Command == "RUN")
-						_RUN(args, context.Variables);
-					else
-						if (statement.Command == "CMD")
-							_CMD(args, context.Variables);
-						else
-							if (statement.Command == "INPUT")
-								_INPUT(args, context.Variables);
-							else
-								if (statement.Command == "OUTPUT")
-									_OUTPUT(args, context.Variables);
-								else
-									if (statement.Command == "RANDOM")
-										_RANDOM(args, context.Variables);
-									else
-										if (statement.Command == "WAIT")
-											_WAIT(args, context.Variables);
-										else
-											if (script.Functions.Contains(statement.Command))
-												RunFunction(statement.Command, args, context);
-											else
-												OnExtendedCommand(statement.Command, args, context);
+				OnExtendedCommand(statement.Command, args, context);
 		}
 
 		protected virtual void OnExtendedCommand(string command, ArgumentValues arguments, ScriptContext context)
