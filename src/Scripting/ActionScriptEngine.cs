@@ -67,9 +67,9 @@ namespace Syvidex.Scripting
 			}
 			else if (element is ScriptAssigment)
 			{
-				ScriptAssigment assigment = (ScriptAssigment)element;
-				RunStatement(assigment.Statement, context);
-				context.Variables.Add(assigment.VariableName, context.Variables.GetValue(VAR_RETURN));
+				ScriptAssigment assignment = (ScriptAssigment)element;
+				RunStatement(assignment.Statement, context);
+				context.Variables.Add(assignment.VariableName, context.Variables.GetValue(VAR_RETURN));
 			}
 			else
 				throw new InvalidOperationException("Unsupported script element type.");

@@ -74,7 +74,7 @@ namespace Syvidex.Scripting
             // assume the closing ')'...
             if (s.Length > 1 && s[0] == '(')
             {
-                int x = FindClosingParanthesis(s, 1);
+                int x = FindClosingParenthesis(s, 1);
                 if (x > -1)
                 {
                     sb.Append(s.Substring(1, x - 1));
@@ -84,7 +84,7 @@ namespace Syvidex.Scripting
             return sb.ToString();
         }
 
-        private int FindClosingParanthesis(string s, int startindex)
+        private int FindClosingParenthesis(string s, int startindex)
         {
             int inner = 1;
             for (int i = startindex; i < s.Length; i++)
