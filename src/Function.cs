@@ -95,11 +95,11 @@ namespace Syvidex
 		public static string EncodeCompressedDateTimeString(DateTime value, CompressedDateTimeStringFormat format)
 		{
 			string mask = String.Empty;
-			if ((byte)(format & CompressedDateTimeStringFormat.DatePart) > 0)
+			if ((format & CompressedDateTimeStringFormat.DatePart) > 0)
 				mask += "yyyyMMdd";
-			if ((byte)(format & CompressedDateTimeStringFormat.TimePart) > 0)
+			if ((format & CompressedDateTimeStringFormat.TimePart) > 0)
 				mask += "HHmmss";
-			if ((byte)(format & CompressedDateTimeStringFormat.TimeFractionPart) > 0)
+			if ((format & CompressedDateTimeStringFormat.TimeFractionPart) > 0)
 				mask += "fff";
 			return value.ToString(mask);
 		}

@@ -3,8 +3,6 @@ using System.IO;
 
 namespace Syvidex.IO
 {
-    using Ports;
-
     public class DataPacketConnection : Connection
     {
         public DataPacketConnection(Stream stream)

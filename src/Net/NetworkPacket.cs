@@ -57,7 +57,7 @@ namespace Syvidex.Net
 		
 		public void SetHeader(byte[] header)
 		{
-			if(header.Length!=2)
+			if(header.Length!=HeaderLength)
 				throw new Exception("Invalid header length");
 			
 			packettype=(NetworkPacketType)header[0];

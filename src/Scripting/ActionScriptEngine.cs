@@ -1,5 +1,4 @@
 using System;
-using Syvidex;
 
 namespace Syvidex.Scripting
 {

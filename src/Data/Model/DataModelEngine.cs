@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
-using Syvidex.Data.Model;
 using System.IO;
 using System.Data.SqlTypes;
 
