@@ -31,7 +31,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Math=System.Math;
 
 namespace Syvidex.Barcodes
 {
