@@ -18,7 +18,7 @@ namespace Syvidex
 		{
 			get
 			{
-				if (calling == null)
+				if (calling == null || calling.asm != Assembly.GetCallingAssembly())
 					calling = new AssemblyInformation(Assembly.GetCallingAssembly());
 				return calling;
 			}

@@ -33,7 +33,7 @@ namespace Syvidex
 				{
 					SwitchItem item = new SwitchItem();
 					item.Name = args[i].Substring(1);
-					if (i + 1 < args.Length)
+					if (i + 1 < args.Length && !IsSwitch(args[i + 1]))
 					{
 						i++;
 						item.Data = args[i];

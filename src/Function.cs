@@ -284,8 +284,8 @@ namespace Syvidex
 		}
 		public static string ComputeMD5(string value)
 		{
-			MD5 provider = new MD5CryptoServiceProvider();
-			return BitConverter.ToString(provider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(value))).Replace("-", "").ToLower();
+			using (MD5 provider = new MD5CryptoServiceProvider())
+				return BitConverter.ToString(provider.ComputeHash(System.Text.Encoding.Unicode.GetBytes(value))).Replace("-", "").ToLower();
 		}
 		public static bool StringMatch(string value, string mask)
 		{

@@ -122,7 +122,7 @@ namespace Syvidex
         public void Remove(string name)
         {
             for (int n = 0; n < this.Count; n++)
-                if (this[n].Name.Equals(name))
+                if (String.Compare(name, this[n].Name, true) == 0)
                 {
                     this.RemoveAt(n);
                     return;
@@ -248,19 +248,26 @@ namespace Syvidex
             if (s.Length != 8 && s.Length != 14)
                 return new DateTime(0L);
             int y = 1, m = 1, d = 1, hh = 0, mm = 0, ss = 0;
-            if (s.Length >= 8)
+            try
             {
-                y = Int32.Parse(s.Substring(0, 4));
-                m = Int32.Parse(s.Substring(4, 2));
-                d = Int32.Parse(s.Substring(6, 2));
+                if (s.Length >= 8)
+                {
+                    y = Int32.Parse(s.Substring(0, 4));
+                    m = Int32.Parse(s.Substring(4, 2));
+                    d = Int32.Parse(s.Substring(6, 2));
+                }
+                if (s.Length > 8)
+                {
+                    hh = Int32.Parse(s.Substring(8, 2));
+                    mm = Int32.Parse(s.Substring(10, 2));
+                    ss = Int32.Parse(s.Substring(12, 2));
+                }
+                return new DateTime(y, m, d, hh, mm, ss);
             }
-            if (s.Length > 8)
+            catch
             {
-                hh = Int32.Parse(s.Substring(8, 2));
-                mm = Int32.Parse(s.Substring(10, 2));
-                ss = Int32.Parse(s.Substring(12, 2));
+                return new DateTime(0L);
             }
-            return new DateTime(y, m, d, hh, mm, ss);
         }
 
         public override string ToString()

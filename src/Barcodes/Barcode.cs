@@ -54,7 +54,7 @@ namespace Syvidex.Barcodes
                 {
                     case 'A': type = BarcodeType.Code39; break;
                     case 'C':
-                        switch (code[2])
+                        switch (code.Length > 2 ? code[2] : '\0')
                         {
                             case '0': type = BarcodeType.Code128; break;
                             case '1': type = BarcodeType.Ean128; break;
@@ -102,9 +102,9 @@ namespace Syvidex.Barcodes
 
                     f = 0;
 
-                    if (value >= 1000.0)
+                    if (Math.Round(value, 1) >= 1000.0)
                         dec = 0;
-                    else if (value >= 100.0)
+                    else if (Math.Round(value, 2) >= 100.0)
                         dec = 1;
                     else
                         dec = 2;
@@ -118,9 +118,9 @@ namespace Syvidex.Barcodes
 
                     f = 3;
 
-                    if (value >= 100.0)
+                    if (Math.Round(value, 2) >= 100.0)
                         dec = 1;
-                    else if (value >= 10.0)
+                    else if (Math.Round(value, 3) >= 10.0)
                         dec = 2;
                     else
                         dec = 3;

@@ -77,7 +77,7 @@ namespace Syvidex.EPC
 			}
 			set
 			{
-				if (value > 0x3FFFFFFFFF)
+				if (value >= 1UL << partitiontable[Partition].SerialReferenceLength)
 				{
 					throw new Exception("The SerialReference value is to large");
 				}

@@ -381,6 +381,7 @@ namespace Syvidex.Scripting
         // macro method definition
         private string NumDiv(object sender, IVariables p)
         {
+            if (p.GetDouble("value2") == 0.0) return GetErrorString();
             try { return (p.GetDouble("value1") / p.GetDouble("value2")).ToString(); }
             catch { return GetErrorString(); }
         }

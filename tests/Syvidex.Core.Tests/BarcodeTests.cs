@@ -53,6 +53,8 @@ namespace Syvidex.Core.Tests
 			Assert.Throws<ArgumentException>(() => Barcode.CreateConsumerBarcode(ConsumerBarcodeType.PriceCode, "1", -1, false));
 			Assert.Throws<ArgumentException>(() => Barcode.CreateConsumerBarcode(ConsumerBarcodeType.PriceCode, "1", 10000, false));
 			Assert.Throws<ArgumentException>(() => Barcode.CreateConsumerBarcode(ConsumerBarcodeType.WeightCode, "1", 1000, false));
+			Assert.Equal("220000011000", Barcode.CreateConsumerBarcode(ConsumerBarcodeType.PriceCode, "1", 999.996, false));
+			Assert.Equal("250000011000", Barcode.CreateConsumerBarcode(ConsumerBarcodeType.WeightCode, "1", 99.9996, false));
 			Assert.Null(new ConsumerBarcodeParser().Parse("2912345678906"));
 			Assert.Null(new ConsumerBarcodeParser(true).Parse(Barcode.CreateConsumerBarcode(ConsumerBarcodeType.PriceCode, "1", 1, true)));
 		}
@@ -65,6 +67,7 @@ namespace Syvidex.Core.Tests
 			Assert.Equal(BarcodeType.Ean128, Barcode.Identify("¨C101"));
 			Assert.Equal(BarcodeType.EanUpc, Barcode.Identify("]E05901234123457"));
 			Assert.Equal(BarcodeType.None, Barcode.Identify("5901234123457"));
+			Assert.Equal(BarcodeType.None, Barcode.Identify("]C"));
 			string code = "]E05901234123457";
 			Assert.Equal(BarcodeType.EanUpc, Barcode.ExtractIdentifier(ref code));
 			Assert.Equal("5901234123457", code);
@@ -149,6 +152,8 @@ namespace Syvidex.Core.Tests
 			Assert.Equal(614141u, ssccread.CompanyPrefix);
 			Assert.Equal(1234567890ul, ssccread.SerialReference);
 			Assert.Equal(9876543210ul, new SSCC96(new EPCCode("310A4CB016EA12D687000000")).CompanyPrefix);
+			sscc.Partition = 0;
+			Assert.Throws<Exception>(() => sscc.SerialReference = 1 << 18);
 
 			GRAI96 grai = new GRAI96 { Partition = 6 };
 			grai.CompanyPrefix = 951000;

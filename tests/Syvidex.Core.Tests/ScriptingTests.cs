@@ -21,6 +21,7 @@ namespace Syvidex.Core.Tests
 			Assert.Equal("ANN|  x|hi!", script.Parse("@UPPER($name)|@PADLEFT(x;3)|@BANG(hi)"));
 			Assert.Equal("7", script.Parse("@SET(n;7)@GET(N)"));
 			Assert.Equal("a  b", script.Parse("a @NOPE(1) b"));
+			Assert.Equal("#ERR#", script.Parse("@DIV(1;0)"));
 			Assert.Equal("BC|EF|CDEF|ABCDE", script.Parse("@SUBSTR(ABCDEF;2;2)|@SUBSTR(ABCDEF;1;2;1)|@SUBSTR(ABCDEF;3;10)|@SUBSTR(ABCDEF;2;10;1)"));
 			Assert.Contains("Variable: NAME", found);
 			Assert.Contains("Macro: PADLEFT(value=x;length=3;)", found);

@@ -65,10 +65,12 @@ namespace Syvidex.Core.Tests
 			list.Unique = false;
 			list.Add("A", 6);
 			Assert.Equal(6, list.Count);
-			list.Remove("B");
+			list.Remove("b");
 			Assert.Equal(new[] { "A", "C", "D", "E", "A" }, list.GetNames());
 			list.Parse(new[] { "K = v", "Flag" });
 			Assert.Equal(new[] { "K=v", "Flag=" }, list.ToStringArray());
+			list.Add("Day", "20241306");
+			Assert.Equal(new DateTime(0), list.GetDateTime("Day"));
 
 			Field field = new Field("Price", DataType.Double);
 			Assert.True(field.IsNull);
@@ -95,6 +97,7 @@ namespace Syvidex.Core.Tests
 			CommandLineParser parser = new CommandLineParser(new[] { "-new", "file.txt", "data1", "/x", "y", "data2", "-last" });
 			Assert.Equal("file.txt", parser.GetSwitchData("new"));
 			Assert.True(parser.SwitchExists("last"));
+			Assert.True(new CommandLineParser(new[] { "-a", "-b" }).SwitchExists("b"));
 			Assert.Equal("", parser.GetSwitchData("missing"));
 			Assert.Equal(new[] { "data1", "data2" }, parser.GetData());
 			Assert.Equal(5, parser.Count);
