@@ -274,7 +274,7 @@ namespace Syvidex.Data
 
 						object value=reader[fieldname];
 
-						if(field.PropertyType.IsEnum)
+						if(field.PropertyType.IsEnum && value.GetType()!=typeof(System.DBNull))
 							value=Enum.Parse(field.PropertyType, value.ToString());
 
 						if(value.GetType()!=typeof(System.DBNull))

@@ -12,7 +12,7 @@ namespace Syvidex.Data
 		public Field(string name, string value, DataType datatype) : base(name, datatype)
 		{
 			this.value = value;
-			isnull = true;
+			isnull = string.IsNullOrEmpty(value);
 			NumberFormatInfo = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
 			NumberFormatInfo.NumberDecimalSeparator = ".";
 		}

@@ -226,8 +226,10 @@ namespace Syvidex.Data
                     case "System.Int16":
                     case "System.UInt16":
                     case "System.Int32":
-                    case "System.UInt32":
                         this.Add(name, Convert.ToInt32(value.ToString()));
+                        break;
+                    case "System.UInt32":
+                        this.Add(name, Convert.ToDouble(value));
                         break;
                     case "System.Boolean":
                         this.Add(name, (bool)value);

@@ -471,8 +471,8 @@ namespace Syvidex.Stubs
 			}
 			if (Match(sql, @"select\s+@@identity").Success)
 				return Table(new[] { "" }, new[] { typeof(decimal) }, new List<object[]> { new object[] { session.Identity } });
-			if (Match(sql, @"select\s+\*\s+from\s+information_schema\.tables").Success)
-				return Query(session, "select 'dbo' as TABLE_SCHEMA, name as TABLE_NAME from sqlite_master where type='table' and name not like 'sqlite%'");
+			if ((m = Match(sql, @"select\s+\*\s+from\s+information_schema\.tables(.*)")).Success)
+				return Query(session, "select * from (select 'dbo' as TABLE_SCHEMA, name as TABLE_NAME, case type when 'view' then 'VIEW' else 'BASE TABLE' end as TABLE_TYPE from sqlite_master where type in ('table', 'view') and name not like 'sqlite%')" + m.Groups[1].Value);
 			if ((m = Match(sql, @"sp_columns\s+@table_name\s*=\s*'(.*)'")).Success)
 			{
 				Result result = Query(session, "select name as COLUMN_NAME, lower(trim(substr(type, 1, instr(type || '(', '(') - 1))) as TYPE_NAME, cast(substr(type, instr(type, '(') + 1) as int) * (instr(type, '(') > 0) as PRECISION, 1 - [notnull] as NULLABLE, dflt_value as COLUMN_DEF from pragma_table_info('" + m.Groups[1].Value + "')");

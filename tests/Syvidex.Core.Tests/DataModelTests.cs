@@ -45,6 +45,9 @@ namespace Syvidex.Core.Tests
 
 		[Field("Note")]
 		public string Note { get; set; }
+
+		[Field("Kind")]
+		public DayOfWeek Kind { get; set; }
 	}
 
 	public class DataModelTests
@@ -129,13 +132,14 @@ namespace Syvidex.Core.Tests
 			QueryBuilder builder = new QueryBuilder("dbo.Item");
 			builder.Fields.Add("Name", "O'Neil");
 			builder.Fields.Add("Count", 3);
+			builder.Fields.Add("Big", (object)3000000000u);
 			builder.Fields.Add("Price", 2.5);
 			builder.Fields.Add("Active", true);
 			builder.Fields.Add("Day", new DateTime(2024, 5, 6));
 			builder.Fields.Add("Time", new DateTime(2024, 5, 6, 7, 8, 9));
 			builder.Fields.Add("Note", (object)null);
 			builder.Fields.Add("Empty", new DateTime());
-			Assert.Equal("insert [dbo].[Item] ([Name],[Count],[Price],[Active],[Day],[Time],[Note],[Empty]) values ('O''Neil',3,2.5,1,'2024-05-06','2024-05-06T07:08:09',NULL,NULL)", builder.GetInsertStatement());
+			Assert.Equal("insert [dbo].[Item] ([Name],[Count],[Big],[Price],[Active],[Day],[Time],[Note],[Empty]) values ('O''Neil',3,3000000000,2.5,1,'2024-05-06','2024-05-06T07:08:09',NULL,NULL)", builder.GetInsertStatement());
 			builder.Wheres.Add("ID", 7);
 			Assert.StartsWith("update [dbo].[Item] set [Name]='O''Neil',[Count]=3,", builder.GetUpdateStatement());
 			Assert.EndsWith(",[Empty]=NULL where [ID]=7", builder.GetUpdateStatement());

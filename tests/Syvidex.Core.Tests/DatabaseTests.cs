@@ -118,6 +118,7 @@ namespace Syvidex.Core.Tests
 				model.Tables[0].Fields[1].Size = 80;
 				engine.ExecuteScript(engine.Analyze(model, "Shop"));
 
+				engine.Execute("CREATE VIEW [Names] AS SELECT [Name] FROM [Customer]");
 				XmlDataModel extracted = engine.Extract("Shop");
 				Assert.Equal(new[] { "Customer", "Invoice" }, extracted.Tables.ConvertAll(t => t.Name));
 				Assert.Equal("dbo", extracted.Tables[0].Schema);
@@ -154,13 +155,15 @@ namespace Syvidex.Core.Tests
 				Assert.False(invoice.IsIncomplete);
 				Assert.Null(layer.SelectOne<Invoice>(9));
 
-				layer.Execute("CREATE TABLE [Visit] ([Day] [datetime] NOT NULL, [CustomerID] [int] NULL, [Note] [nvarchar](20) NULL)");
+				layer.Execute("CREATE TABLE [Visit] ([Day] [datetime] NOT NULL, [CustomerID] [int] NULL, [Note] [nvarchar](20) NULL, [Kind] [nvarchar](10) NULL)");
 				Visit visit = new Visit { Day = new DateTime(2024, 5, 6, 7, 8, 9), Note = "a" };
 				layer.Save(visit);
 				visit.Note = "b";
 				layer.Save(visit);
 				Assert.Single(layer.Select<Visit>());
 				Assert.Equal("b", layer.SelectOne<Visit>(visit.Day).Note);
+				layer.Execute("update [Visit] set [Kind]=NULL");
+				Assert.False(layer.SelectOne<Visit>(visit.Day).IsIncomplete);
 			}
 			finally
 			{

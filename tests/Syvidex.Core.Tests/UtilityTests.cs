@@ -39,6 +39,7 @@ namespace Syvidex.Core.Tests
 				}
 				File.WriteAllText(path, new string('x', 2048));
 				Assert.StartsWith("Invalid directory database", Assert.Throws<Exception>(() => new DirectoryDatabase(path)).Message);
+				File.Open(path, FileMode.Open, FileAccess.ReadWrite).Dispose();
 			}
 			finally
 			{
@@ -74,6 +75,7 @@ namespace Syvidex.Core.Tests
 
 			Field field = new Field("Price", DataType.Double);
 			Assert.True(field.IsNull);
+			Assert.False(new Field("Name", "Ann").IsNull);
 			field.DoubleValue = 2.5;
 			Assert.False(field.IsNull);
 			Assert.Equal("2.5", field.Value);

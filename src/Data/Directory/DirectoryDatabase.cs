@@ -51,13 +51,22 @@ namespace Syvidex.Data.Directory
 					byte[] buf = new byte[DDB_SIGNATURE.Length];
 					ms.Read(buf, 0, buf.Length);
 					if (buf[0] != DDB_SIGNATURE[0] || buf[1] != DDB_SIGNATURE[1] || buf[2] != DDB_SIGNATURE[2])
+					{
+						table.Dispose();
 						throw new Exception("Invalid directory database. Invalid signature.");
+					}
 					byte version = (byte)ms.ReadByte();
 					if (version != DDB_VERSION)
+					{
+						table.Dispose();
 						throw new Exception("Invalid directory database. Unsupported version.");
+					}
 				}
 				else
+				{
+					table.Dispose();
 					throw new Exception("Invalid directory database. System page not found.");
+				}
 			}
 		}
 

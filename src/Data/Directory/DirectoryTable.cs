@@ -96,6 +96,7 @@ namespace Syvidex.Data.Directory
                 throw new Exception("Item ID does not exist.");
 
             this.WriteAt(item, i);
+            this.index.SetParentID(item.ID, item.ParentID);
         }
 
         public Item Read(ulong id)
@@ -207,6 +208,15 @@ namespace Syvidex.Data.Directory
                 }
 
                 return l.ToArray();
+            }
+
+            public void SetParentID(ulong id, ulong parentid)
+            {
+                foreach (IndexItem i in this.items)
+                {
+                    if (i.ID == id)
+                        i.ParentID = parentid;
+                }
             }
 
             public ulong NewID()

@@ -374,7 +374,7 @@ namespace Syvidex.Data.Model
 		{
 			List<string> tables = new List<string>();
 
-			using (var rdr = Query("SELECT * FROM INFORMATION_SCHEMA.TABLES"))
+			using (var rdr = Query("SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'"))
 			{
 				while (rdr.Read())
 				{
