@@ -103,7 +103,8 @@ namespace Syvidex.IO
 		public byte[] ReadBuffer(int len)
 		{
 			byte[] buffer = new byte[len];
-			Read(buffer, 0, len);
+			if (Read(buffer, 0, len) < len)
+				throw new IOException("The connection was closed by the remote host.");
 			return buffer;
 		}
 

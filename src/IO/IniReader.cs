@@ -129,6 +129,8 @@ namespace Syvidex.IO
 
                         values.Add(s);
                     }
+                    else if (!ignoreemptylines)
+                        values.Add(s);
                 }
             }
             return values.ToArray();

@@ -79,6 +79,7 @@ namespace Syvidex.IO
             {
                 try
                 {
+                    this.Dispose();
                     this.InitializeFile();
                     this.file.Write(buf, 0, buf.Length);
                     this.file.Flush();

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 
 namespace Syvidex.IO
 {
-    public class RegistryReader
+    public class RegistryReader : IDisposable
     {
         RegistryKey key = null;
 
@@ -73,7 +73,7 @@ namespace Syvidex.IO
             {
                 return Convert.ToInt32(ReadObject(name, defaultvalue));
             }
-            catch(FormatException)
+            catch
             {
                 return defaultvalue;
             }
@@ -92,6 +92,12 @@ namespace Syvidex.IO
         public bool ReadBoolean(string name)
         {
             return ReadBoolean(name, false);
+        }
+
+        public void Dispose()
+        {
+            if (key != null)
+                key.Close();
         }
     }
 }

@@ -184,6 +184,9 @@ namespace Syvidex.IO
                             this.XModemErrorEvent(this, new XModemErrorEventArgs(x.Message, x));
 
                         throw x;
+                    default:
+                        errorcount++;
+                        break;
                 }
             }
         }
@@ -264,6 +267,7 @@ namespace Syvidex.IO
                         catch (Exception x)
                         {
                             this.Write(ControlChar.NAK);
+                            operationerror++;
 
                             if (this.XModemErrorEvent != null)
                                 this.XModemErrorEvent(this, new XModemErrorEventArgs("Bad packet", x));
@@ -304,6 +308,9 @@ namespace Syvidex.IO
                     case ControlChar.EOT:
                         this.Write(ControlChar.ACK);
                         done = true;
+
+                        if (filedata == null)
+                            break;
 
                         int len = filedata.Length;
 

@@ -164,6 +164,8 @@ namespace Syvidex.Net
 
 		public void Close()
 		{
+			if (stream != null)
+				stream.Close();
 			if (client != null)
 			{
 				client.Close();

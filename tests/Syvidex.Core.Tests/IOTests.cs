@@ -85,6 +85,8 @@ namespace Syvidex.Core.Tests
 			Assert.Equal(7, connection.ReadInt32());
 			Assert.Throws<IOException>(() => connection.ReadByte());
 			Assert.Null(connection.ReadLine());
+			connection.ConnectionLost += (sender, e) => { };
+			Assert.Throws<IOException>(() => connection.ReadInt32());
 		}
 
 		[Fact]
@@ -92,8 +94,10 @@ namespace Syvidex.Core.Tests
 		{
 			int port = FreePort();
 			TcpServer server = new TcpServer(port);
+			TcpConnection served = null;
 			server.ClientConnect += (sender, context) =>
 			{
+				served = context.Connection;
 				context.Connection.Encoding = Encoding.ASCII;
 				context.Connection.WriteLine("#" + context.ConnectionID + " " + context.Connection.ReadLine());
 				context.Connection.Close();
@@ -113,6 +117,7 @@ namespace Syvidex.Core.Tests
 			client.Write(source[1]);
 			Assert.Equal("#1 hello", client.ReadLine());
 			Assert.Throws<IOException>(() => client.ReadByte());
+			Assert.False(served.IsConnected);
 			client.Close();
 			server.Close();
 			Assert.False(server.IsListening);
@@ -140,6 +145,14 @@ namespace Syvidex.Core.Tests
 			cut[0].Write(new byte[] { 1, 1, 0xFE }, 0, 3);
 			cut[0].Close();
 			Assert.Equal("The number of errors has reached the limit.", Assert.Throws<Exception>(() => new XModemReader(cut[1]).Recieve(new MemoryStream())).Message);
+			NetworkStream[] empty = Pair();
+			empty[0].WriteByte(4);
+			MemoryStream none = new MemoryStream();
+			new XModemReader(empty[1]).Recieve(none);
+			Assert.Equal(0, none.Length);
+			NetworkStream[] junk = Pair();
+			junk[0].Write(new byte[] { 0x41, 0x41, 0x41, 0x41, 0x41, 0x41, 0x41, 0x41, 0x41, 0x41, 0x18 }, 0, 11);
+			Assert.Equal("The number of errors has reached the limit.", Assert.Throws<Exception>(() => new XModemWriter(junk[1]).Send(new MemoryStream(file))).Message);
 
 			XModemPacket packet = new XModemPacket();
 			packet.PacketNumber = 7;
@@ -150,6 +163,11 @@ namespace Syvidex.Core.Tests
 			Assert.Equal("Invalid checksum.", Assert.Throws<Exception>(() => new XModemPacket(bytes)).Message);
 			bytes[2] = 0;
 			Assert.Equal("Invalid packet number.", Assert.Throws<Exception>(() => new XModemPacket(bytes)).Message);
+			NetworkStream[] bad = Pair();
+			for (int i = 0; i < 10; i++)
+				bad[0].Write(bytes, 0, bytes.Length);
+			bad[0].WriteByte(4);
+			Assert.Equal("The number of errors has reached the limit.", Assert.Throws<Exception>(() => new XModemReader(bad[1]).Recieve(new MemoryStream())).Message);
 		}
 
 		[Fact]

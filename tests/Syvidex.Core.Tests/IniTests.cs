@@ -16,6 +16,8 @@ namespace Syvidex.Core.Tests
 			Assert.Equal("none", reader.ReadString("Main", "Key", "none"));
 			Assert.Equal("", reader.ReadString("Missing", "Key"));
 			Assert.Equal(new[] { "Name = Syvidex", "Count=3" }, reader.ReadSection("Main"));
+			reader.IgnoreEmptyLines = false;
+			Assert.Equal(new[] { "Name = Syvidex", "", "Count=3" }, reader.ReadSection("Main"));
 			Assert.Equal(new[] { "Main", "Mainly" }, reader.ReadSections("Main*"));
 			Assert.Equal(new[] { "Main", "Other", "Mainly" }, reader.ReadSections("*"));
 		}

@@ -206,6 +206,7 @@ namespace Syvidex.Core.Tests
 				key.SetValue("Name", "Ann");
 				key.SetValue("Count", 5);
 				key.SetValue("On", 1);
+				key.SetValue("Bytes", new byte[] { 1 });
 			}
 			try
 			{
@@ -215,6 +216,7 @@ namespace Syvidex.Core.Tests
 				Assert.True(reader.ReadBoolean("On"));
 				Assert.Equal("none", reader.ReadString("Missing", "none"));
 				Assert.Equal(7, reader.ReadInt32("Name", 7));
+				Assert.Equal(7, reader.ReadInt32("Bytes", 7));
 				Assert.True(reader.ReadBoolean("Missing", true));
 				Assert.Equal("Ann", new RegistryReader(name).ReadString("Name"));
 				Assert.Equal("none", new RegistryReader(@"HKEY_CURRENT_USER\Software\NoSuchKey").ReadString("Name", "none"));
